@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SpeedCam.Tests
+{
+    /// <summary>
+    /// Runs the example (the app on the stand-in device) as a child process, as a person would:
+    /// commands in, everything it prints out.
+    /// </summary>
+    static class AppRun
+    {
+        public static string NewDataDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "speedcam-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static string RunIn(string dataDir, string commands, params string[] deviceSettings)
+        {
+            var psi = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Example.dll"));
+            psi.ArgumentList.Add(dataDir);
+            foreach (var s in deviceSettings) psi.ArgumentList.Add(s);
+            psi.Environment.Remove("FIREBASE_DATA_DIR");
+            using var p = Process.Start(psi);
+            p.StandardInput.Write(commands.Replace("\r", "") + "\nquit\n");
+            p.StandardInput.Close();
+            string output = p.StandardOutput.ReadToEnd();
+            Assert.True(p.WaitForExit(300_000), "the example did not end");
+            Assert.DoesNotContain("crash:", output);
+            return output;
+        }
+
+        public static string Run(string commands, params string[] deviceSettings) => RunIn(NewDataDir(), commands, deviceSettings);
+
+        /// <summary>The output after the echo of the n-th command that starts with this text.</summary>
+        public static string After(string output, string command, int n = 1)
+        {
+            int i = -1;
+            for (int k = 0; k < n; k++) i = output.IndexOf("> " + command, i + 1, StringComparison.Ordinal);
+            Assert.True(i >= 0, "no command " + command);
+            return output.Substring(i);
+        }
+
+        /// <summary>The output of one command: up to the next command's echo.</summary>
+        public static string Of(string output, string command, int n = 1)
+        {
+            var rest = After(output, command, n);
+            int j = rest.IndexOf("\n> ", StringComparison.Ordinal);
+            return j < 0 ? rest : rest.Substring(0, j);
+        }
+
+        public static int Count(string output, string text) => Regex.Matches(output, Regex.Escape(text)).Count;
+    }
+}
