@@ -62,6 +62,26 @@ namespace SpeedCam.Tests
             return j < 0 ? rest : rest.Substring(0, j);
         }
 
+        /// <summary>Stores the app's camera list and settings in the data folder, as the app saves them.</summary>
+        public static void Seed(string dataDir, object cameras, object settings = null)
+        {
+            var prefs = new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["CamRecords"] = Newtonsoft.Json.JsonConvert.SerializeObject(cameras),
+            };
+            if (settings != null) prefs["AppSettings"] = Newtonsoft.Json.JsonConvert.SerializeObject(settings);
+            File.WriteAllText(Path.Combine(dataDir, "preferences.json"), Newtonsoft.Json.JsonConvert.SerializeObject(prefs));
+        }
+
+        /// <summary>Fixes every half second along longitude 121.0, northwards at kmh from lat0.</summary>
+        public static string DriveNorth(double lat0, double kmh, int fixes)
+        {
+            var sb = new System.Text.StringBuilder();
+            for (int i = 0; i < fixes; i++)
+                sb.Append(FormattableString.Invariant($"fix {lat0 + i * kmh / 3.6 * 0.5 / 111195.0:0.000000} 121.0 {kmh} 0\nwait 0.5\n"));
+            return sb.ToString();
+        }
+
         public static int Count(string output, string text) => Regex.Matches(output, Regex.Escape(text)).Count;
     }
 }
