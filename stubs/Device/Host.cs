@@ -20,9 +20,9 @@ namespace StandIn
         /// <summary>Waits until the UI thread has had nothing to do for a moment.</summary>
         public static void Settle()
         {
-            for (int quiet = 0, n = 0; quiet < 3 && n < 40; n++)
+            for (int quiet = 0, n = 0; quiet < 3 && n < 80; n++)
             {
-                Thread.Sleep(50);
+                Thread.Sleep(25);
                 quiet = Device.Ui.Idle ? quiet + 1 : 0;
             }
         }
