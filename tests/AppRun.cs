@@ -34,6 +34,7 @@ namespace SpeedCam.Tests
             psi.ArgumentList.Add(dataDir);
             foreach (var s in deviceSettings) psi.ArgumentList.Add(s);
             psi.Environment.Remove("FIREBASE_DATA_DIR");
+            psi.Environment["FIREBASE_LATENCY_MS"] = "20";
             using var p = Process.Start(psi);
             p.StandardInput.Write(commands.Replace("\r", "") + "\nquit\n");
             p.StandardInput.Close();
@@ -71,6 +72,13 @@ namespace SpeedCam.Tests
             };
             if (settings != null) prefs["AppSettings"] = Newtonsoft.Json.JsonConvert.SerializeObject(settings);
             File.WriteAllText(Path.Combine(dataDir, "preferences.json"), Newtonsoft.Json.JsonConvert.SerializeObject(prefs));
+        }
+
+        /// <summary>Writes the camera database (camera-db.example) as the Firebase replacement keeps it.</summary>
+        public static void SeedDatabase(string dataDir, object tree)
+        {
+            Directory.CreateDirectory(Path.Combine(dataDir, "firebase"));
+            File.WriteAllText(Path.Combine(dataDir, "firebase", "camera-db.example.json"), Newtonsoft.Json.JsonConvert.SerializeObject(tree));
         }
 
         /// <summary>Fixes every half second along longitude 121.0, northwards at kmh from lat0.</summary>

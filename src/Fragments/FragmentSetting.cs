@@ -187,7 +187,7 @@ namespace SpeedCam.Fragments {
             swKeepScreenOn.Checked = AppData.Settings.EnableScreenOnAlways;
             swWakeupScreenAuto.Checked = AppData.Settings.EnableScreenOnAuto;
             swVoiceOpenClose.Checked = AppData.Settings.EnableAlarmStart;
-            swVoiceAlarm.Checked = AppData.Settings.EnableAlarmSound;
+            swVoiceAlarm.Checked = AppData.Settings.EnableAlarmCam;
             swVoiceOverSpeed.Checked = AppData.Settings.EnableAlarmSpeed;
             swSoundAlarm.Checked = AppData.Settings.EnableAlarmSound;
             swAppCloseAuto.Checked = AppData.Settings.EnableAutoCloseApp;
@@ -225,7 +225,7 @@ namespace SpeedCam.Fragments {
             AppData.Settings.EnableScreenOnAlways = swKeepScreenOn.Checked;
             AppData.Settings.EnableScreenOnAuto = swWakeupScreenAuto.Checked;
             AppData.Settings.EnableAlarmStart = swVoiceOpenClose.Checked;
-            AppData.Settings.EnableAlarmSound = swVoiceAlarm.Checked;
+            AppData.Settings.EnableAlarmCam = swVoiceAlarm.Checked;
             AppData.Settings.EnableAlarmSpeed = swVoiceOverSpeed.Checked;
             AppData.Settings.EnableAlarmSound = swSoundAlarm.Checked;
             AppData.Settings.EnableAutoCloseApp = swAppCloseAuto.Checked;
