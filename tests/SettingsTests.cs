@@ -80,20 +80,20 @@ namespace SpeedCam.Tests
         public void CancelledUpdateKeepsWhatCameAndResumesThere()
         {
             var dir = NewDataDir();
-            SeedDatabase(dir, Database(Enumerable.Range(0, 150).Select(i => Change("k" + i, CamAction.Add)).ToArray()));
+            SeedDatabase(dir, Database(Enumerable.Range(0, 300).Select(i => Change("k" + i, CamAction.Add)).ToArray()));
             var output = RunIn(dir, Started + "tap btnSetting\ntap btn_update_data\npress 取消");
             Assert.Contains("+   tvUpdateBadge \"99+\"", Of(output, "tap btnSetting"));
             Assert.Contains("+ dialog: 測速照相 - 資料更新 | 更新進度： | buttons: [取消] | progress", Of(output, "tap btn_update_data"));
-            Assert.Matches("相機資料更新完成 \\d%", Of(output, "press"));
+            Assert.Matches("相機資料更新完成 [1-9]?\\d%", Of(output, "press"));
             int fetched = (int)SavedSettings(dir)["RecordNo"] - 642;
-            Assert.InRange(fetched, 1, 149);
+            Assert.InRange(fetched, 1, 299);
             var saved = JsonConvert.DeserializeObject<List<CamRecord>>((string)JObject.Parse(File.ReadAllText(Path.Combine(dir, "preferences.json")))["CamRecords"]);
             Assert.Equal(fetched, saved.Count);
 
-            output = RunIn(dir, Started + "tap btnSetting\ntap btn_update_data\nwait 5");
+            output = RunIn(dir, Started + "tap btnSetting\ntap btn_update_data\nwait 8");
             Assert.Contains("相機資料更新完成 100%", output);
             saved = JsonConvert.DeserializeObject<List<CamRecord>>((string)JObject.Parse(File.ReadAllText(Path.Combine(dir, "preferences.json")))["CamRecords"]);
-            Assert.Equal(150, saved.Select(r => r.CamKey).Distinct().Count());
+            Assert.Equal(300, saved.Select(r => r.CamKey).Distinct().Count());
         }
 
         [Fact]

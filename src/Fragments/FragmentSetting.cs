@@ -153,6 +153,9 @@ namespace SpeedCam.Fragments {
             tvOurApp = thisView.FindViewById<TextView>(Resource.Id.tv_our_app);
             tvUninstallApp = thisView.FindViewById<TextView>(Resource.Id.tv_uninstall_app);
             btnRecordVerify = thisView.FindViewById<Button>(Resource.Id.btn_record_verify);
+            btnRecordVerify.Click += (s, e) => {
+                StartActivity(new Android.Content.Intent(Activity, typeof(FragmentVerify)));
+            };
 
             tvShareApp.Click += (s, e) => {
                 var uri = Android.Net.Uri.Parse("https://play.google.com/store/apps/details?id=" + Activity.PackageName);

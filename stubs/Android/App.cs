@@ -153,8 +153,17 @@ namespace Android.App
 
         public Dialog(Context context) { Owner = context; }
         public bool IsShowing => Device.Dialogs.Contains(this);
-        public void Show() { if (!IsShowing) Device.Dialogs.Add(this); }
-        public void Dismiss() => Device.Dialogs.Remove(this);
+        public void Show()
+        {
+            if (ContentView != null) ContentView.AttachedToWindow = true;
+            if (!IsShowing) Device.Dialogs.Add(this);
+        }
+
+        public void Dismiss()
+        {
+            if (ContentView != null) ContentView.AttachedToWindow = false;
+            Device.Dialogs.Remove(this);
+        }
         public void SetTitle(string title) => Title = title;
         public void SetMessage(string message) => Message = message;
         public void SetCancelable(bool flag) => Cancelable = flag;

@@ -27,10 +27,28 @@ namespace Android.Views
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public bool IsShown => Visibility == ViewStates.Visible && (Parent == null ? AttachedToWindow : Parent.IsShown);
 
-        public event EventHandler Click;
+        EventHandler click;
+        bool peerDisposed;
+
+        /// <summary>
+        /// After Dispose, FindViewById gives a new managed peer, whose first handler replaces the
+        /// Java view's click listener, so the handlers added before are dropped.
+        /// </summary>
+        public event EventHandler Click
+        {
+            add
+            {
+                if (peerDisposed) click = null;
+                peerDisposed = false;
+                click += value;
+            }
+            remove { click -= value; }
+        }
+
+        protected override void Dispose(bool disposing) => peerDisposed = true;
         public event EventHandler<TouchEventArgs> Touch;
 
-        public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
+        public bool PerformClick() { click?.Invoke(this, EventArgs.Empty); return click != null; }
         internal void DispatchTouch(MotionEvent e) => Touch?.Invoke(this, new TouchEventArgs(true, e));
 
         public void SetBackgroundColor(Color color) => Background = color.ToString();
@@ -161,7 +179,8 @@ namespace Android.Widget
     public class TextView : View
     {
         public TextView(Context context) : base(context) { }
-        public string Text { get; set; } = "";
+        string text = "";
+        public string Text { get => text; set => text = value ?? ""; }
         public float TextSize { get; private set; } = 14;
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
         internal override string Describe() => " \"" + Text + "\"";

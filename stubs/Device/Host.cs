@@ -17,13 +17,13 @@ namespace StandIn
         static T Ui<T>(Func<T> f) { T r = default; Device.Ui.Invoke(() => r = f()); return r; }
         static void Ui(Action a) => Device.Ui.Invoke(a);
 
-        /// <summary>Waits until the UI thread has had nothing to do for a moment.</summary>
+        /// <summary>Waits (two seconds at most) until the UI thread and the network have had nothing to do for a moment.</summary>
         public static void Settle()
         {
             for (int quiet = 0, n = 0; quiet < 3 && n < 80; n++)
             {
                 Thread.Sleep(25);
-                quiet = Device.Ui.Idle ? quiet + 1 : 0;
+                quiet = Device.Ui.Idle && Firebase.LocalFirebase.InFlight == 0 ? quiet + 1 : 0;
             }
         }
 

@@ -22,12 +22,23 @@ namespace Firebase
             return string.IsNullOrEmpty(dir) ? Path.Combine(Directory.GetCurrentDirectory(), "firebase") : dir;
         }
 
-        /// <summary>Pretend to go over the network: wait FIREBASE_LATENCY_MS (default 5) milliseconds.</summary>
+        /// <summary>Pretends to go over the network: wait FIREBASE_LATENCY_MS (default 5) milliseconds.</summary>
         internal static async Task Latency()
         {
             int ms = int.TryParse(Environment.GetEnvironmentVariable("FIREBASE_LATENCY_MS"), out var v) ? v : 5;
-            if (ms > 0) await Task.Delay(ms); else await Task.Yield();
+            System.Threading.Interlocked.Increment(ref InFlight);
+            try
+            {
+                if (ms > 0) await Task.Delay(ms); else await Task.Yield();
+            }
+            finally
+            {
+                System.Threading.Interlocked.Decrement(ref InFlight);
+            }
         }
+
+        /// <summary>Calls waiting on the pretend network, so the device can tell when the app is idle.</summary>
+        internal static int InFlight;
 
         internal static string[] Split(string path) => (path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries);
     }
