@@ -2,6 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using SpeedCam.Utility;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -73,6 +77,10 @@ namespace SpeedCam.Tests
             if (settings != null) prefs["AppSettings"] = Newtonsoft.Json.JsonConvert.SerializeObject(settings);
             File.WriteAllText(Path.Combine(dataDir, "preferences.json"), Newtonsoft.Json.JsonConvert.SerializeObject(prefs));
         }
+
+        public static JObject Prefs(string dataDir) => JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "preferences.json")));
+        public static JObject SavedSettings(string dataDir) => JObject.Parse((string)Prefs(dataDir)["AppSettings"]);
+        public static List<CamRecord> AppList(string dataDir) => JsonConvert.DeserializeObject<List<CamRecord>>((string)Prefs(dataDir)["CamRecords"]);
 
         /// <summary>Writes the camera database (camera-db.example) as the Firebase replacement keeps it.</summary>
         public static void SeedDatabase(string dataDir, object tree)

@@ -31,8 +31,8 @@ namespace SpeedCam.Tests
         static void SeedDatabase(string dir, object tree) => AppRun.SeedDatabase(dir, JObject.Parse(JsonConvert.SerializeObject(tree).Replace("\"_0", "\"0")));
 
         static JToken Db(string dir, string name = "camera-db.example") => JObject.Parse(File.ReadAllText(Path.Combine(dir, "firebase", name + ".json")));
-        static JObject Prefs(string dir) => JObject.Parse(File.ReadAllText(Path.Combine(dir, "preferences.json")));
-        static List<CamRecord> AppList(string dir) => JsonConvert.DeserializeObject<List<CamRecord>>((string)Prefs(dir)["CamRecords"]);
+
+        static List<CamRecord> ImportedList(string dir) => JsonConvert.DeserializeObject<List<CamRecord>>((string)Prefs(dir)["NPA_TD1_20230220.csv"]);
 
         /// <summary>Tags of the markers visible in the last full screen of the output.</summary>
         static List<string> Markers(string output)
@@ -60,7 +60,7 @@ namespace SpeedCam.Tests
             Assert.Equal(new[] { CamType.Fixed, CamType.Fixed }, app.Select(r => r.CamType));
             Assert.Equal(new[] { "0", "1", "10000", "10001", "10002", "10004", "10005", "10006" }, Markers(output).OrderBy(t => t));
             Assert.Contains("  map @24.79,121.01 zoom 16", output);
-            var list = JsonConvert.DeserializeObject<List<CamRecord>>((string)Prefs(dir)["NPA_TD1_20230220.csv"]);
+            var list = ImportedList(dir);
             Assert.Equal(CamVerify.Verified, list[3].CamVerify);
             var dist = JsonConvert.DeserializeObject<List<double>>((string)Prefs(dir)["NPA_TD1_20230220.csvDist"]);
             Assert.Equal(7, dist.Count);
@@ -81,7 +81,7 @@ namespace SpeedCam.Tests
             var kept = new[] { new CamRecord { Address = address, direct = direct, Latitude = "24.79", Longitude = "121.0", CamVerify = CamVerify.Unverified } };
             File.WriteAllText(Path.Combine(dir, "preferences.json"), JsonConvert.SerializeObject(new Dictionary<string, string> { ["NPA_TD1_20230220.csv"] = JsonConvert.SerializeObject(kept) }));
             RunIn(dir, Open);
-            Assert.Equal(type, JsonConvert.DeserializeObject<List<CamRecord>>((string)Prefs(dir)["NPA_TD1_20230220.csv"])[0].CamType);
+            Assert.Equal(type, ImportedList(dir)[0].CamType);
         }
 
         [Fact]
@@ -89,7 +89,7 @@ namespace SpeedCam.Tests
         {
             var dir = NewDataDir();
             RunIn(dir, Open);
-            var list = JsonConvert.DeserializeObject<List<CamRecord>>((string)Prefs(dir)["NPA_TD1_20230220.csv"]);
+            var list = ImportedList(dir);
             Assert.Equal(new[] { CamType.Fixed, CamType.Fixed, CamType.Interval, CamType.Interval, CamType.TechLawEnforce, CamType.TechLawEnforce, CamType.Fixed }, list.Select(r => r.CamType));
             Assert.All(list, r => Assert.Equal((CamVerify.Unverified, CamAction.None), (r.CamVerify, r.CamAction)));
             Assert.Equal(("光復路二段與建功路口", "24.794500", "121.001200", "南向北", "50"), (list[0].Address, list[0].Latitude, list[0].Longitude, list[0].direct, list[0].limit));

@@ -14,9 +14,6 @@ namespace SpeedCam.Tests
     {
         const string Started = "allow\nwait 2\n";
 
-        static JObject SavedSettings(string dir) =>
-            JObject.Parse((string)JObject.Parse(File.ReadAllText(Path.Combine(dir, "preferences.json")))["AppSettings"]);
-
         [Fact]
         public void SettingsStartFromTheSavedOnesAndAreSavedWhenThePageStops()
         {
@@ -70,7 +67,7 @@ namespace SpeedCam.Tests
             Assert.Contains("+ dialog: 測速照相 | 相機資料更新完成 100%！感謝您的使用與支持！ | buttons: [OK]", update);
             Assert.Contains("-   tvUpdateBadge \"3\"", update);
             Assert.Contains("+ dialog: 測速照相 | 相機無更新資料！感謝您的使用與支持！", Of(output, "tap btn_update_data", 2));
-            var saved = JsonConvert.DeserializeObject<List<CamRecord>>((string)JObject.Parse(File.ReadAllText(Path.Combine(dir, "preferences.json")))["CamRecords"]);
+            var saved = AppList(dir);
             Assert.Equal("k2", Assert.Single(saved).CamKey);
             Assert.Equal(CamAction.Empty, saved[0].CamAction);
             Assert.Equal(645, (int)SavedSettings(dir)["RecordNo"]);
@@ -87,12 +84,12 @@ namespace SpeedCam.Tests
             Assert.Matches("相機資料更新完成 [1-9]?\\d%", Of(output, "press"));
             int fetched = (int)SavedSettings(dir)["RecordNo"] - 642;
             Assert.InRange(fetched, 1, 299);
-            var saved = JsonConvert.DeserializeObject<List<CamRecord>>((string)JObject.Parse(File.ReadAllText(Path.Combine(dir, "preferences.json")))["CamRecords"]);
+            var saved = AppList(dir);
             Assert.Equal(fetched, saved.Count);
 
             output = RunIn(dir, Started + "tap btnSetting\ntap btn_update_data\nwait 8");
             Assert.Contains("相機資料更新完成 100%", output);
-            saved = JsonConvert.DeserializeObject<List<CamRecord>>((string)JObject.Parse(File.ReadAllText(Path.Combine(dir, "preferences.json")))["CamRecords"]);
+            saved = AppList(dir);
             Assert.Equal(300, saved.Select(r => r.CamKey).Distinct().Count());
         }
 

@@ -78,17 +78,13 @@ namespace SpeedCam.Utility
         }
 
         /// <summary>
-        /// Great-circle distance in metres between two map points.
+        /// Distance in metres between two map points, as Location measures it.
         /// </summary>
         public static double Distance(LatLng p1, LatLng p2)
         {
-            const double R = 6371008.8;
-            double rad = Math.PI / 180;
-            double dLat = (p2.Latitude - p1.Latitude) * rad;
-            double dLng = (p2.Longitude - p1.Longitude) * rad;
-            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2)
-                + Math.Cos(p1.Latitude * rad) * Math.Cos(p2.Latitude * rad) * Math.Sin(dLng / 2) * Math.Sin(dLng / 2);
-            return 2 * R * Math.Asin(Math.Min(1, Math.Sqrt(a)));
+            Location l1 = new Location("CamRecord") { Latitude = p1.Latitude, Longitude = p1.Longitude };
+            Location l2 = new Location("CamRecord") { Latitude = p2.Latitude, Longitude = p2.Longitude };
+            return l1.DistanceTo(l2);
         }
 
         /// <summary>

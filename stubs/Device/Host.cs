@@ -127,12 +127,12 @@ namespace StandIn
 
         public static void Fix(double lat, double lon, double kmh, float bearing, float accuracy) => Ui(() =>
         {
+            if (!Device.GpsOn) return;
             var l = new Android.Locations.Location("gps")
             {
                 Latitude = lat, Longitude = lon, Speed = (float)(kmh / 3.6), Bearing = bearing, Accuracy = accuracy,
                 Time = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
             };
-            if (!Device.GpsOn) return;
             List<Android.Locations.ILocationListener> listeners;
             lock (Android.Locations.LocationManager.Listeners) listeners = Android.Locations.LocationManager.Listeners.ToList();
             foreach (var listener in listeners) listener.OnLocationChanged(l);
@@ -169,8 +169,9 @@ namespace StandIn
 
         public static void Marker(string tag) => Ui(() =>
         {
-            var m = Map()?.Markers.FirstOrDefault(k => k.Visible && k.Tag?.ToString() == tag);
-            if (m == null) Device.Print("no marker " + tag); else Map().TapMarker(m);
+            var map = Map();
+            var m = map?.Markers.FirstOrDefault(k => k.Visible && k.Tag?.ToString() == tag);
+            if (m == null) Device.Print("no marker " + tag); else map.TapMarker(m);
         });
 
         public static void MapTap(double lat, double lon) => Ui(() =>
