@@ -52,6 +52,8 @@ static class Program
                 case "drag": Host.Drag((int)D(1), (int)D(2)); break;
                 case "marker": Host.Marker(w[1]); break;
                 case "map": Host.MapTap(D(1), D(2)); break;
+                case "info": Host.Info(w[1], w.Length > 2 && w[2] == "long"); break;
+                case "street": Host.Street(w.Length > 2 ? 0 : (float)D(1), w.Length > 2 ? new Android.Gms.Maps.Model.LatLng(D(1), D(2)) : null); break;
                 default: Device.Print("unknown command " + w[0]); continue;
             }
             Host.Settle();

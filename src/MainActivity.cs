@@ -77,8 +77,8 @@ namespace SpeedCam
         private int StartDetect = 0;
  
         /// <summary>
-        /// This is set to 101 when returning from the overlay settings page, so the following
-        /// OnStart keeps the float view shown. OnStart then resets it to 0.
+        /// Stays 0: the overlay settings page's result 101 arrives after the OnStart of that
+        /// return, so no later OnStart has to keep the float view shown.
         /// </summary>
         private int requestedCode = 0;
 
@@ -93,6 +93,8 @@ namespace SpeedCam
         protected override void OnCreate(Bundle savedInstanceState)
         {
             Current = this;
+            // The saved settings are loaded before OnStart and FragmentSpeed first read them.
+            AppData.Settings = AppSettings.Load();
 
             base.OnCreate(savedInstanceState);
 
@@ -248,8 +250,6 @@ namespace SpeedCam
                     AppData.FloatViewState.IsFloat = true;
                     AppData.FloatView.UpdateVisible(AppData.FloatViewState);
 
-                    requestedCode = 101;
-
 
                     break;
                 // This is the same start sequence as the permission result, guarded by the same
@@ -347,8 +347,8 @@ namespace SpeedCam
                 }
 
                 // Before detection starts, AppData is initialised. After that, returning to the
-                // foreground leaves floating mode, unless the return came from the overlay
-                // settings page.
+                // foreground leaves floating mode. The return from the overlay settings page
+                // starts floating only after this, in OnActivityResult.
                 if (StartDetect == 0)
                 {
                     AppData.Init();

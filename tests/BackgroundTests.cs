@@ -68,15 +68,13 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
-        public void OnlyTheFirstReturnAfterTheOverlaySettingsPageKeepsFloating()
+        public void TheFirstReturnAfterTheOverlaySettingsPageLeavesFloating()
         {
-            var output = Run(Started + "tap btnBackgroundService\npress 確定\noverlay on\nreturn\nnotification\ntap btnBackgroundService\nnotification");
+            var output = Run(Started + "tap btnBackgroundService\npress 確定\noverlay on\nreturn\nnotification\nfix 23.5 120.5 72 0\nwait 2");
             var first = Of(output, "notification");
             Assert.Contains("+ activity: MainActivity\n", first);
-            Assert.DoesNotContain("- overlay", first);
-            var second = Of(output, "notification", 2);
-            Assert.Contains("+ activity: MainActivity\n", second);
-            Assert.Contains("- overlay at 0,0", second);
+            Assert.Contains("- overlay at 0,0", first);
+            Assert.Contains("+   tv_speed_current_normal \"72\"", After(output, "fix"));
         }
 
         [Fact]

@@ -116,8 +116,11 @@ namespace SpeedCam.Tests
             byte[] jpeg = { 0xFF, 0xD8, 1, 2, 3 };
             await db.AddPhoto(cam, new MemoryStream(jpeg));
             var photo = Assert.Single(await db.GetPhotoList(cam));
-            var url = await db.GetPhotoUrl(cam, photo);
-            Assert.Equal(jpeg, File.ReadAllBytes(new Uri(url).LocalPath));
+            using (var copy = new MemoryStream())
+            {
+                await (await new FileDatabase().GetFile(photo.Object)).CopyToAsync(copy);
+                Assert.Equal(jpeg, copy.ToArray());
+            }
 
             await db.MovePhotoLinks(cam, other);
             Assert.Empty(await db.GetPhotoList(cam));
@@ -133,12 +136,14 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
-        public async Task BackupCopiesTheNextRecordAndTrackedPositionsPileUp()
+        public async Task BackupCopiesEachNextRecordOnceAndTrackedPositionsPileUp()
         {
-            await db.BackupNextRecord(new List<CamRecord> { Cam("a"), Cam("b", CamAction.Add), Cam("c") });
-            var copy = Assert.Single(await db.GetCamRecords());
-            Assert.Equal(("b", CamVerify.Empty, CamAction.Empty), (copy.Address.Substring(1), copy.CamVerify, copy.CamAction));
-            Assert.Equal(1, (int)Tree()["SpeedCam"]["CamRecords"]["CamUpdateNo"]);
+            var list = new List<CamRecord> { Cam("a"), Cam("b", CamAction.Add), Cam("c"), Cam("d") };
+            for (int i = 0; i < 4; i++) await db.BackupNextRecord(list);
+            var copies = await db.GetCamRecords();
+            Assert.Equal(new[] { "Ab", "Ac", "Ad" }, copies.Select(c => c.Address).OrderBy(a => a));
+            Assert.Equal((CamVerify.Empty, CamAction.Empty), (copies[0].CamVerify, copies[0].CamAction));
+            Assert.Equal(3, (int)Tree()["SpeedCam"]["CamRecords"]["CamUpdateNo"]);
 
             await db.AddCamTracked(Cam("c1"), new Android.Locations.Location("gps") { Latitude = 24.8, Speed = 20 });
             await db.AddCamTracked(Cam("c1"), new Android.Locations.Location("gps") { Latitude = 24.9, Speed = 20 });

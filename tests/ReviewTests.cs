@@ -167,6 +167,16 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
+        public void DeletingOneAppRecordLeavesTheOthersMarkersOnTheirOwnRecords()
+        {
+            var dir = WithCameras(Cam("24.7949", "121.0012", CamType.Fixed), Cam("24.7955", "121.0020", CamType.Fixed), Cam("24.7960", "121.0030", CamType.Fixed));
+            var output = RunIn(dir, Open + "marker 0\ntap btnRecordVerify\npress 刪除\npress 確定\nmarker 0\ntap btnRecordVerify\npress 刪除\npress 確定");
+            Assert.Contains("相機地點：app 24.7955", Of(output, "press 刪除", 2));
+            Assert.Equal(new[] { "a2" }, ((JObject)Db(dir)["SpeedCam"]["CamRecords"]["Data"]).Properties().Select(p => p.Name));
+            Assert.Equal("a2", Assert.Single(AppList(dir)).CamKey);
+        }
+
+        [Fact]
         public void DeletingRemovesAnAppRecordOrLogsAListRecord()
         {
             var dir = WithCameras(Cam("24.7949", "121.0012", CamType.Fixed));
@@ -204,10 +214,25 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
-        public void QueryingAPlaceFindsNothingWithoutAGeocoder()
+        public void TheDevicesKnownPlacesAnswerTheQueryAndTheGoogleAddressesOfANewRecord()
         {
-            var output = Run(Open + "type edtQueryLocation 新竹火車站\ntap btnQueryLocation");
-            Assert.Contains("toast: 問不到", Of(output, "tap btnQueryLocation"));
+            var dir = WithCameras(Cam("24.7949", "121.0012", CamType.Fixed));
+            File.WriteAllText(Path.Combine(dir, "device.json"), "{\"Places\":[{\"Address\":\"新竹市東區中華路二段445號\",\"Latitude\":24.8016,\"Longitude\":120.9716},"
+                + "{\"Address\":\"新竹市東區光復路二段101號\",\"Latitude\":24.796,\"Longitude\":121.001}]}");
+            var output = RunIn(dir, Open + "type edtQueryLocation 中華路\ntap btnQueryLocation\ntype edtQueryLocation 台北101\ntap btnQueryLocation\n"
+                + "marker 0\ninfo 0 long\ninfo 0\nstreet 24.7990 120.9850\nstreet 200\n"
+                + "tap btnRecordVerify\npress 新增\npress 固定測速\npress Google 地址\npress 自行輸入\npress 確定\npress 南向北\npress 50\npress 確定");
+            var found = Of(output, "tap btnQueryLocation");
+            Assert.Contains("+   map @24.8016,120.9716 zoom 16", found);
+            Assert.Contains("+   street view @24.8016,120.9716", found);
+            Assert.Contains("toast: 問不到", Of(output, "tap btnQueryLocation", 2));
+            Assert.Contains("+   edtQueryLocation \"app 24.7949\"", Of(output, "info 0 long"));
+            Assert.Contains("-   marker 0 @24.7949,121.0012 hue 120 | app 24.7949 | 固定測速, 南向北, 限速 60 (info shown)", Of(output, "info 0\n"));
+            Assert.Contains("+   map @24.799,120.985 zoom 16", Of(output, "street 24"));
+            Assert.Contains("+   marker - @24.799,120.985 bitmap rotation 200", Of(output, "street 200"));
+            Assert.Contains("items: 新竹市東區中華路二段445號 / 新竹市東區光復路二段101號 |", Of(output, "press Google"));
+            var added = AppList(dir)[1];
+            Assert.Equal(("新竹市東區中華路二段445號", "200", "24.799"), (added.Address, added.CamHeading, added.Latitude));
         }
     }
 }

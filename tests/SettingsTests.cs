@@ -78,10 +78,12 @@ namespace SpeedCam.Tests
         {
             var dir = NewDataDir();
             SeedDatabase(dir, Database(Enumerable.Range(0, 300).Select(i => Change("k" + i, CamAction.Add)).ToArray()));
-            var output = RunIn(dir, Started + "tap btnSetting\ntap btn_update_data\npress 取消");
+            var output = RunIn(dir, Started + "tap btnSetting\ntap btn_update_data\ntap btn_update_data\npress 取消");
             Assert.Contains("+   tvUpdateBadge \"99+\"", Of(output, "tap btnSetting"));
             Assert.Contains("+ dialog: 測速照相 - 資料更新 | 更新進度： | buttons: [取消] | progress", Of(output, "tap btn_update_data"));
+            Assert.Contains("blocked: the dialog 測速照相 - 資料更新 covers the screen", Of(output, "tap btn_update_data", 2));
             Assert.Matches("相機資料更新完成 [1-9]?\\d%", Of(output, "press"));
+            Assert.Equal(1, Count(output, "相機資料更新完成"));
             int fetched = (int)SavedSettings(dir)["RecordNo"] - 642;
             Assert.InRange(fetched, 1, 299);
             var saved = AppList(dir);
@@ -133,12 +135,14 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
-        public void AdClickTimeDecidesWhetherTheButtonsStartEnabled()
+        public void SavedSettingsApplyFromTheFirstScreenAndAdClickTimeDecidesWhetherTheButtonsStartEnabled()
         {
             var dir = NewDataDir();
-            Seed(dir, new CamRecord[0], new { AdClickTime = DateTime.Now.AddDays(-3) });
-            var output = RunIn(dir, "screen\nwait 1.5\ntap adView");
+            Seed(dir, new CamRecord[0], new { AdClickTime = DateTime.Now.AddDays(-3), EnableScreenOnAlways = true, VisibleClock = false });
+            var output = RunIn(dir, "screen\nwait 1.5\nallow\ntap adView");
             Assert.Contains("  btnSetting \"設定\"\n", Of(output, "screen"));
+            Assert.Contains("screen on, kept on", Of(output, "screen"));
+            Assert.DoesNotContain("tvClock", Of(output, "screen"));
             Assert.Contains("+   adView (ad loaded)", Of(output, "wait"));
             Assert.True((DateTime.Now - (DateTime)SavedSettings(dir)["AdClickTime"]).TotalMinutes < 1);
 

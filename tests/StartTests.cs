@@ -22,11 +22,13 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
-        public void WithLocationOffTheGpsPageComesFirstAndDetectionStartsOnce()
+        public void WithLocationOffThePermissionIsAnsweredFirstThenTheGpsPageStartsDetectionOnce()
         {
-            var output = Run("press 同意\ngps on\nreturn\nallow\nwait 1", "gps=off");
+            var output = Run("press 同意\ndeny\npress 同意\ngps on\nreturn\nwait 1", "gps=off");
             Assert.Contains("dialog: 開啟 GPS | 此應用程式需要開啟 GPS | buttons: [同意]", output.Substring(0, output.IndexOf("> ")));
-            Assert.Contains("page: android.settings.LOCATION_SOURCE_SETTINGS (request 995)", Of(output, "press"));
+            Assert.Contains("blocked: the permission request covers the screen", Of(output, "press"));
+            Assert.Contains("+   tvLocationPermission", Of(output, "deny"));
+            Assert.Contains("page: android.settings.LOCATION_SOURCE_SETTINGS (request 995)", Of(output, "press", 2));
             Assert.Contains("speak: 偵測啟動", Of(output, "return"));
             Assert.Equal(1, Count(output, "speak: 偵測啟動"));
             Assert.Contains("notification: 測速照相", output);

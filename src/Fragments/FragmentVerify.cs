@@ -351,6 +351,8 @@ namespace SpeedCam.Fragments
 						rPicked.CamAction = CamAction.Delete;
 						await AppData.CamDatabase.DeleteCamRecord (rPicked);
 						AppData.CamRecords.Remove (rPicked);
+						// The app markers after it now point one index lower.
+						mCamRecords.ForEach (mk => mk.Tag = ((int)mk.Tag > idx ? (int)mk.Tag - 1 : mk.Tag));
 						await CamRecord.Save (AppData.CamRecords);
 						AppData.AppCamTracker.CamRecords = AppData.CamRecords;
 						mPicked.Visible = false;

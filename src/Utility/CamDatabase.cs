@@ -448,12 +448,13 @@ namespace SpeedCam.Utility
 
         /// <summary>
         /// Copies one record per call from the list, by index, into Data. Progress is kept by index
-        /// in CamUpdateNo, but the index is read from CamRecordNo. Returns without writing once the
-        /// index reaches the end of the list.
+        /// in CamUpdateNo, where a missing value counts as 0. Returns without writing once the index
+        /// reaches the end of the list.
         /// </summary>
         public async Task BackupNextRecord (List<CamRecord> records)
         {
-            var recordNo = await GetCamRecordNo();
+            int recordNo = 0;
+            try { recordNo = await firebaseClient.Child("SpeedCam/CamRecords/CamUpdateNo").OnceSingleAsync<int>(); } catch { }
 
             if (++recordNo >= records.Count) return;
 

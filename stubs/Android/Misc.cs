@@ -1,9 +1,10 @@
 // Stand-in for the rest of Mono.Android that the app calls: Android.OS (Build, Bundle, power
 // manager), Android.Hardware (light sensor), Android.Locations (GPS fixes from the device's `fix`
-// command; no geocoding service), Android.Graphics (no renderer), Android.Provider, Android.Text,
+// command; a geocoder that knows only the device's listed places), Android.Graphics (no renderer), Android.Provider, Android.Text,
 // Android.Util and Android.Manifest.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using StandIn;
 
@@ -150,17 +151,33 @@ namespace Android.Locations
 
     public class Address : Java.Lang.Object
     {
+        internal string Line;
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public string GetAddressLine(int index) => null;
+        public string GetAddressLine(int index) => index == 0 ? Line : null;
     }
 
-    /// <summary>There is no geocoding service on the stand-in device: every query finds nothing.</summary>
+    /// <summary>
+    /// There is no geocoding service on the stand-in device: the geocoder knows only the places
+    /// listed in the device's data folder (Places in device.json), and with none it finds nothing.
+    /// </summary>
     public class Geocoder : Java.Lang.Object
     {
         public Geocoder(Context context) { }
-        public IList<Address> GetFromLocationName(string locationName, int maxResults) => new List<Address>();
-        public IList<Address> GetFromLocation(double latitude, double longitude, int maxResults) => new List<Address>();
+
+        static Address Of(Device.Place p) => new Address { Line = p.Address, Latitude = p.Latitude, Longitude = p.Longitude };
+
+        /// <summary>The places whose address holds the text.</summary>
+        public IList<Address> GetFromLocationName(string locationName, int maxResults) =>
+            Device.Places.Where(p => p.Address.Contains(locationName)).Take(maxResults).Select(Of).ToList();
+
+        /// <summary>The places nearest the point first.</summary>
+        public IList<Address> GetFromLocation(double latitude, double longitude, int maxResults)
+        {
+            var here = new Location("") { Latitude = latitude, Longitude = longitude };
+            return Device.Places.OrderBy(p => here.DistanceTo(new Location("") { Latitude = p.Latitude, Longitude = p.Longitude }))
+                .Take(maxResults).Select(Of).ToList();
+        }
     }
 }
 

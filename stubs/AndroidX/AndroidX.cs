@@ -1,6 +1,6 @@
 // Stand-in for AndroidX (AppCompat, Fragment, Core): AppCompatActivity, the fragment manager
-// (transactions commit posted to the UI thread, fragments follow their activity's lifecycle),
-// ActivityCompat and ContextCompat.
+// (transactions commit posted to the UI thread, or inside FragmentActivity.OnStart if that comes first;
+// fragments follow their activity's lifecycle), ActivityCompat and ContextCompat.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,7 +76,16 @@ namespace AndroidX.Fragment.App
     {
         internal readonly FragmentActivity Host;
         internal readonly List<Fragment> Added = new List<Fragment>();
+        internal readonly List<Action> Pending = new List<Action>();
         internal FragmentManager(FragmentActivity host) { Host = host; }
+
+        /// <summary>Runs the committed transactions not yet run, in order.</summary>
+        internal void ExecutePending()
+        {
+            var ops = Pending.ToList();
+            Pending.Clear();
+            ops.ForEach(op => op());
+        }
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => f.ContainerId == id);
@@ -126,10 +135,11 @@ namespace AndroidX.Fragment.App
 
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) { ops.Add((containerViewId, fragment)); return this; }
 
-        /// <summary>As on Android, the transaction runs later, posted to the UI thread.</summary>
+        /// <summary>As on Android, the transaction runs later: posted to the UI thread, or in FragmentActivity.OnStart if that comes first.</summary>
         public int Commit()
         {
-            Device.Ui.Post(() => { foreach (var (id, f) in ops) manager.Replace(id, f); });
+            manager.Pending.Add(() => { foreach (var (id, f) in ops) manager.Replace(id, f); });
+            Device.Ui.Post(manager.ExecutePending);
             return 0;
         }
     }
@@ -140,6 +150,9 @@ namespace AndroidX.Fragment.App
         public FragmentManager SupportFragmentManager { get; }
 
         internal override void DispatchFragments() => SupportFragmentManager.Dispatch();
+
+        /// <summary>As AndroidX does, the pending fragment transactions run inside OnStart.</summary>
+        protected override void OnStart() => SupportFragmentManager.ExecutePending();
 
         internal override void DeliverResult(int code, Result result, Fragment fragment)
         {

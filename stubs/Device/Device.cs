@@ -1,6 +1,7 @@
 // The stand-in device that hosts the app (Android cannot run here): its settings (location,
-// overlay permission, granted permissions, kept in device.json in the data folder), system
-// services, permission prompts, notifications, overlay windows and printed output.
+// overlay permission, granted permissions, the places its geocoder knows, kept in device.json in
+// the data folder), system services, permission prompts, notifications, overlay windows and
+// printed output.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,6 +21,14 @@ namespace StandIn
         {
             public bool Gps = true, Overlay;
             public HashSet<string> Granted = new HashSet<string>();
+            public List<Place> Places = new List<Place>();
+        }
+
+        /// <summary>A place the geocoder knows: an address line and where it is.</summary>
+        public class Place
+        {
+            public string Address;
+            public double Latitude, Longitude;
         }
 
         static readonly string[] dangerous =
@@ -55,6 +64,7 @@ namespace StandIn
         public static bool GpsOn { get => state.Gps; set { state.Gps = value; Save(); } }
         public static bool OverlayAllowed { get => state.Overlay; set { state.Overlay = value; Save(); } }
         public static volatile bool ScreenOn = true;
+        internal static List<Place> Places => state.Places;
 
         /// <summary>Boots the device with the app installed; settings like "gps=off" apply first.</summary>
         public static void Boot(string dataDir, Assembly app, IEnumerable<string> settings)

@@ -86,23 +86,37 @@ namespace StandIn
             return v == null || !v.IsShown ? null : v;
         }
 
+        /// <summary>
+        /// The pending permission request, and under it an open dialog, takes every touch until it is
+        /// answered: a touch on anything else is refused with a line `blocked: …`.
+        /// </summary>
+        static bool Blocked(View target = null)
+        {
+            var d = Device.Dialogs.LastOrDefault();
+            string cover = Device.PendingRequest != null ? "the permission request"
+                : d != null && (target == null || target != d.ContentView) ? "the dialog " + d.Title : null;
+            if (cover != null) Device.Print("blocked: " + cover + " covers the screen");
+            return cover != null;
+        }
+
         public static void Tap(string id) => Ui(() =>
         {
             if (id == "overlay") { Touch(0, 0); return; }
             var v = Find(id);
-            if (v == null) return;
+            if (v == null || Blocked(v)) return;
             if (!v.Enabled) Device.Print(id + " is disabled");
             else v.PerformClick();
         });
 
-        public static void Check(string id, bool on) => Ui(() => { if (Find(id) is CompoundButton b && b.Enabled) b.Checked = on; });
-        public static void Pick(string id, int position) => Ui(() => (Find(id) as Spinner)?.SetSelection(position));
-        public static void Type(string id, string text) => Ui(() => { if (Find(id) is EditText e) e.Text = text; });
+        public static void Check(string id, bool on) => Ui(() => { if (Find(id) is CompoundButton b && !Blocked(b) && b.Enabled) b.Checked = on; });
+        public static void Pick(string id, int position) => Ui(() => { if (Find(id) is Spinner s && !Blocked(s)) s.SetSelection(position); });
+        public static void Type(string id, string text) => Ui(() => { if (Find(id) is EditText e && !Blocked(e)) e.Text = text; });
 
         public static void Press(string label) => Ui(() =>
         {
             var d = Device.Dialogs.LastOrDefault();
             if (d == null) { Device.Print("no dialog"); return; }
+            if (Device.PendingRequest != null) { Blocked(); return; }
             var b = d.Buttons.FirstOrDefault(x => x.label == label);
             int item = Array.IndexOf(d.Items ?? new string[0], label);
             if (b.label == null && item < 0) { Device.Print("no " + label + " in the dialog"); return; }
@@ -114,7 +128,8 @@ namespace StandIn
         public static void Back() => Ui(() =>
         {
             var d = Device.Dialogs.LastOrDefault();
-            if (d != null) { if (d.Cancelable) d.Dismiss(); else Device.Print("the dialog cannot be cancelled"); }
+            if (Device.PendingRequest != null) Blocked();
+            else if (d != null) { if (d.Cancelable) d.Dismiss(); else Device.Print("the dialog cannot be cancelled"); }
             else if (Activities.Pages.Count > 0) Activities.Return(false);
             else if (Activities.InFront) Activities.Top?.OnBackPressed();
         });
@@ -171,12 +186,30 @@ namespace StandIn
         {
             var map = Map();
             var m = map?.Markers.FirstOrDefault(k => k.Visible && k.Tag?.ToString() == tag);
-            if (m == null) Device.Print("no marker " + tag); else map.TapMarker(m);
+            if (m == null) Device.Print("no marker " + tag); else if (!Blocked()) map.TapMarker(m);
         });
 
         public static void MapTap(double lat, double lon) => Ui(() =>
         {
-            if (Map() == null) Device.Print("no map"); else Map().Tap(new LatLng(lat, lon));
+            if (Map() == null) Device.Print("no map"); else if (!Blocked()) Map().Tap(new LatLng(lat, lon));
+        });
+
+        /// <summary>A tap, or a long press, on the shown info window of marker TAG.</summary>
+        public static void Info(string tag, bool longPress) => Ui(() =>
+        {
+            var map = Map();
+            var m = map?.Markers.FirstOrDefault(k => k.Visible && k.InfoShown && k.Tag?.ToString() == tag);
+            if (m == null) Device.Print("no info window of marker " + tag); else if (!Blocked()) map.TapInfoWindow(m, longPress);
+        });
+
+        /// <summary>Turns street view to a bearing, or (with a point) moves it there.</summary>
+        public static void Street(float bearing, LatLng point) => Ui(() =>
+        {
+            var p = ((Activities.Top as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.Added.OfType<SupportStreetViewPanoramaFragment>().FirstOrDefault())?.Panorama;
+            if (p?.Position == null) Device.Print("no street view");
+            else if (Blocked()) return;
+            else if (point != null) p.SetPosition(point);
+            else p.AnimateTo(new StreetViewPanoramaCamera(p.PanoramaCamera.Zoom, p.PanoramaCamera.Tilt, bearing), 0);
         });
     }
 }

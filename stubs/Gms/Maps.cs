@@ -1,6 +1,6 @@
 // Stand-in for Google Play services maps: a map that keeps its camera and markers (no renderer)
 // and a street-view panorama that reports its position and camera changes, as the real ones do,
-// posted to the UI thread. The device's `marker TAG` and `map LAT LON` commands tap them.
+// posted to the UI thread. The device's `marker`, `map`, `info` and `street` commands touch them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,7 +41,7 @@ namespace Android.Gms.Maps
 
         public Marker AddMarker(MarkerOptions options)
         {
-            var m = new Marker(options);
+            var m = new Marker(options, this);
             Markers.Add(m);
             return m;
         }
@@ -57,7 +57,16 @@ namespace Android.Gms.Maps
         public void SetOnCameraChangeListener(IOnCameraChangeListener listener) => cameraListener = listener;
 
         internal void TapMarker(Marker m) => MarkerClick?.Invoke(this, new MarkerClickEventArgs(true, m));
-        internal void Tap(LatLng point) => MapClick?.Invoke(this, new MapClickEventArgs(point));
+        internal void Tap(LatLng point)
+        {
+            Markers.ForEach(k => k.InfoShown = false);
+            MapClick?.Invoke(this, new MapClickEventArgs(point));
+        }
+        internal void TapInfoWindow(Marker m, bool longPress)
+        {
+            if (longPress) InfoWindowLongClick?.Invoke(this, new InfoWindowLongClickEventArgs(m));
+            else InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(m));
+        }
 
         public interface IOnCameraChangeListener : Android.Runtime.IJavaObject { void OnCameraChange(CameraPosition position); }
 
@@ -150,10 +159,12 @@ namespace Android.Gms.Maps.Model
     public class Marker : Java.Lang.Object
     {
         BitmapDescriptor icon;
+        readonly GoogleMap map;
         internal bool InfoShown;
 
-        internal Marker(MarkerOptions o)
+        internal Marker(MarkerOptions o, GoogleMap map)
         {
+            this.map = map;
             icon = o.Icon; Position = o.Position; Title = o.Title; Snippet = o.Snippet; Rotation = o.Rotation;
         }
 
@@ -164,7 +175,12 @@ namespace Android.Gms.Maps.Model
         public float Rotation { get; set; }
         public bool Visible { get; set; } = true;
         public void SetIcon(BitmapDescriptor icon) => this.icon = icon;
-        public void ShowInfoWindow() => InfoShown = true;
+        /// <summary>The map shows one info window at a time.</summary>
+        public void ShowInfoWindow()
+        {
+            map.Markers.ForEach(k => k.InfoShown = false);
+            InfoShown = true;
+        }
         public void HideInfoWindow() => InfoShown = false;
 
         internal string Describe() =>
