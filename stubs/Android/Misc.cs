@@ -1,7 +1,7 @@
 // Stand-in for the rest of Mono.Android that the app calls: Android.OS (Build, Bundle, power
 // manager), Android.Hardware (light sensor), Android.Locations (GPS fixes from the device's `fix`
-// command; a geocoder that knows only the device's listed places), Android.Graphics (no renderer), Android.Provider, Android.Text,
-// Android.Util and Android.Manifest.
+// command; a geocoder that knows only the device's listed places), Android.Graphics (no
+// renderer), Android.Provider, Android.Text, Android.Util and Android.Manifest.
 using System;
 using System.Collections.Generic;
 using System.Linq;

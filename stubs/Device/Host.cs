@@ -179,8 +179,10 @@ namespace StandIn
             view.DispatchTouch(new MotionEvent(MotionEventActions.Up, 10, 10, x + dx, y + dy));
         }
 
-        static GoogleMap Map() =>
-            ((Activities.Top as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.Added.OfType<SupportMapFragment>().FirstOrDefault())?.Map;
+        /// <summary>The top activity's fragment of this type, if it has one.</summary>
+        static T Added<T>() where T : AndroidX.Fragment.App.Fragment => ((Activities.Top as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.Added.OfType<T>().FirstOrDefault());
+
+        static GoogleMap Map() => Added<SupportMapFragment>()?.Map;
 
         public static void Marker(string tag) => Ui(() =>
         {
@@ -205,7 +207,7 @@ namespace StandIn
         /// <summary>Turns street view to a bearing, or (with a point) moves it there.</summary>
         public static void Street(float bearing, LatLng point) => Ui(() =>
         {
-            var p = ((Activities.Top as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.Added.OfType<SupportStreetViewPanoramaFragment>().FirstOrDefault())?.Panorama;
+            var p = Added<SupportStreetViewPanoramaFragment>()?.Panorama;
             if (p?.Position == null) Device.Print("no street view");
             else if (Blocked()) return;
             else if (point != null) p.SetPosition(point);
