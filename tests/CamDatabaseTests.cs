@@ -139,11 +139,11 @@ namespace SpeedCam.Tests
         public async Task BackupCopiesEachNextRecordOnceAndTrackedPositionsPileUp()
         {
             var list = new List<CamRecord> { Cam("a"), Cam("b", CamAction.Add), Cam("c"), Cam("d") };
-            for (int i = 0; i < 4; i++) await db.BackupNextRecord(list);
+            for (int i = 0; i < 5; i++) await db.BackupNextRecord(list);
             var copies = await db.GetCamRecords();
-            Assert.Equal(new[] { "Ab", "Ac", "Ad" }, copies.Select(c => c.Address).OrderBy(a => a));
+            Assert.Equal(new[] { "Aa", "Ab", "Ac", "Ad" }, copies.Select(c => c.Address).OrderBy(a => a));
             Assert.Equal((CamVerify.Empty, CamAction.Empty), (copies[0].CamVerify, copies[0].CamAction));
-            Assert.Equal(3, (int)Tree()["SpeedCam"]["CamRecords"]["CamUpdateNo"]);
+            Assert.Equal(4, (int)Tree()["SpeedCam"]["CamRecords"]["CamUpdateNo"]);
 
             await db.AddCamTracked(Cam("c1"), new Android.Locations.Location("gps") { Latitude = 24.8, Speed = 20 });
             await db.AddCamTracked(Cam("c1"), new Android.Locations.Location("gps") { Latitude = 24.9, Speed = 20 });

@@ -447,20 +447,20 @@ namespace SpeedCam.Utility
         #endregion
 
         /// <summary>
-        /// Copies one record per call from the list, by index, into Data. Progress is kept by index
-        /// in CamUpdateNo, where a missing value counts as 0. Returns without writing once the index
-        /// reaches the end of the list.
+        /// Copies one record per call from the list, by index, into Data, starting at record 0.
+        /// CamUpdateNo keeps the index of the next record to copy, where a missing value counts as 0.
+        /// Returns without writing once the index reaches the end of the list.
         /// </summary>
         public async Task BackupNextRecord (List<CamRecord> records)
         {
             int recordNo = 0;
             try { recordNo = await firebaseClient.Child("SpeedCam/CamRecords/CamUpdateNo").OnceSingleAsync<int>(); } catch { }
 
-            if (++recordNo >= records.Count) return;
+            if (recordNo >= records.Count) return;
 
             await firebaseClient
                   .Child("SpeedCam/CamRecords/CamUpdateNo")                  
-                  .PutAsync(recordNo);
+                  .PutAsync(recordNo + 1);
 
            
             
