@@ -191,6 +191,8 @@ namespace SpeedCam
 
         protected override void OnDestroy()
         {
+            // The light listener registered in OnCreate is released with the activity.
+            ((SensorManager)GetSystemService(Context.SensorService)).UnregisterListener(this);
             base.OnDestroy();
         }
 
@@ -207,6 +209,7 @@ namespace SpeedCam
                 if (!SpeedGPS.IsOpenGps())
                 {
                     this.Finish();
+                    return;
                 }
 
                 // StartDetect stops the service from starting twice when both this handler and
@@ -258,6 +261,7 @@ namespace SpeedCam
                     if (!SpeedGPS.IsOpenGps())
                     {
                         this.Finish();
+                        return;
                     }
 
                     if (StartDetect == 0)

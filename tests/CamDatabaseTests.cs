@@ -94,6 +94,25 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
+        public async Task AnUnreadableChangeCounterStopsTheChangeInsteadOfRestartingTheLog()
+        {
+            await LogChanges(0, 1);
+            await new FireDatabase("https://camera-db.example").Put("SpeedCam/CamRecordChanges/CamRecordChangeNo", "x");
+            await Assert.ThrowsAnyAsync<Exception>(() => db.AddCamRecordChange(Cam("k1"), CamAction.Add));
+            Assert.Equal("k0", (await db.GetCamRecordChange(0)).CamKey);
+            Assert.Equal("x", (string)Tree()["SpeedCam"]["CamRecordChanges"]["CamRecordChangeNo"]);
+        }
+
+        [Fact]
+        public async Task ARecordReadsByItsKeyAndAsNullOnceDeleted()
+        {
+            var added = await db.AddCamRecord(Cam(null, limit: "70"));
+            Assert.Equal((added.CamKey, "70"), ((await db.GetCamRecord(added.CamKey)).CamKey, (await db.GetCamRecord(added.CamKey)).limit));
+            await db.DeleteCamRecord(added);
+            Assert.Null(await db.GetCamRecord(added.CamKey));
+        }
+
+        [Fact]
         public async Task FeedbackIsDerivedAddedUpdatedListedAndDeleted()
         {
             var feedback = db.DeriveCamFeedback(Cam("c1"), "phone");

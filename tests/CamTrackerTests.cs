@@ -80,6 +80,32 @@ namespace SpeedCam.Tests
             Assert.False(trip.Tracker.IsTracking);
         }
 
+        [Fact]
+        public void ASkippedCameraIsLetGoAndNotFoundAgainOnTheWayPastIt()
+        {
+            var trip = new Trip(Camera()).Drive(600, -200, 20);
+            trip.Tracker.StopCurrentTracking();
+            trip.Drive(190, 200, 20);
+            Assert.Equal(new[] { "in", "leave" }, trip.Events);
+        }
+
+        [Fact]
+        public void AssigningTheTrackersOwnListBackKeepsItsCameras()
+        {
+            var trip = new Trip(Camera());
+            trip.Tracker.CamRecords = trip.Tracker.CamRecords;
+            trip.Drive(600, -50, 20);
+            Assert.Equal(new[] { "in" }, trip.Events);
+        }
+
+        [Fact]
+        public void BelowWalkingPaceTheExtraPositionIsTheLatestFix()
+        {
+            var trip = new Trip(Camera()).Drive(600, -590, 1);
+            var extra = trip.Tracker.ExtraPosition;
+            Assert.Equal((24.8 - 590 * Metre, 121.0, 1f), (extra.Latitude, extra.Longitude, extra.Speed));
+        }
+
         [Theory]
         [InlineData("南向北", true)]
         [InlineData("北上", true)]

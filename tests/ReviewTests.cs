@@ -129,6 +129,15 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
+        public void FarFromEveryCameraOnlyAPickedMarkerCanBeReviewed()
+        {
+            var dir = WithCameras(Cam("24.7949", "121.0012", CamType.Fixed));
+            var output = RunIn(dir, Open + "map 25.3 121.6\ntap btnRecordVerify\nmarker 0\nmap 25.3 121.6\ntap btnRecordVerify");
+            Assert.DoesNotContain("dialog:", Of(output, "tap btnRecordVerify"));
+            Assert.Contains("+ dialog: 測速照相 - 審查選項 | items: 新增 / 修改 / 刪除 / 位置微調 / 移至已讀", Of(output, "tap btnRecordVerify", 2));
+        }
+
+        [Fact]
         public void AddingARecordPutsItInTheDatabaseAndTheAppList()
         {
             var dir = NewDataDir();
@@ -162,6 +171,8 @@ namespace SpeedCam.Tests
             Assert.Equal(2, data.Count);
             Assert.Equal(new[] { "新地址", "公道五路三段" }, AppList(dir).Select(r => r.Address));
             Assert.Equal(1, (int)Db(dir, "camdata.example")["DataGovTw"]["NPA_TD1_20230220"]["Index"]["0"]);
+            var row = ImportedList(dir)[1];
+            Assert.Equal(("公道五路三段", null, CamVerify.Verified, CamAction.Delete), (row.Address, row.CamKey, row.CamVerify, row.CamAction));
             Assert.Contains("+   marker 1 @24.7876,121.0083 hue 120 | 公道五路三段 | 固定測速, 東向西, 限速 60", output);
             Assert.Contains("-   marker 10001", Of(output, "press 確定", 3));
         }

@@ -35,10 +35,14 @@ namespace SpeedCam.Tests
         }
 
         [Fact]
-        public void AnsweringThePermissionWhileLocationIsOffClosesTheApp()
+        public void WithLocationStillOffAnsweringThePermissionOrReturningFromTheGpsPageClosesTheApp()
         {
             var output = Run("allow", "gps=off");
             Assert.Contains("app: closed", Of(output, "allow"));
+            var back = Run("deny\npress 同意\nreturn", "gps=off");
+            Assert.Contains("app: closed", Of(back, "return"));
+            Assert.All(new[] { output, back }, o => Assert.DoesNotContain("speak: 偵測啟動", o));
+            Assert.All(new[] { output, back }, o => Assert.DoesNotContain("notification:", o));
         }
 
         [Fact]

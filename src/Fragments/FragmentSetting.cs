@@ -108,8 +108,8 @@ namespace SpeedCam.Fragments {
                     AlertDialog.Builder alert1 = new AlertDialog.Builder(Context);
                     alert1.SetTitle("測速照相");
                     // Integer percentage of pending records fetched. For example, 5 of 20 gives
-                    // 25%.
-                    alert1.SetMessage("相機資料更新完成 " + ((rChange.Count * 100) / dNo).ToString() + "%！感謝您的使用與支持！");
+                    // 25%. With none pending the update is complete.
+                    alert1.SetMessage("相機資料更新完成 " + (dNo == 0 ? 100 : (rChange.Count * 100) / dNo).ToString() + "%！感謝您的使用與支持！");
                     alert1.SetPositiveButton("OK", (r, t) => { });
                     alert1.Show();
                     // Whatever is still pending after a cancel keeps the badge visible for a later

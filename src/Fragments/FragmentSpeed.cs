@@ -59,10 +59,10 @@ namespace SpeedCam.Fragments
                 if (tvClock == null) return;
                 // Switching between "H:mm" and "H mm" every 500 ms makes the colon blink once per
                 // second.
-                timer_blink = !timer_blink;
+                bool blink = timer_blink = !timer_blink;
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    if (timer_blink) tvClock.Text = DateTime.Now.ToString("H:mm");
+                    if (blink) tvClock.Text = DateTime.Now.ToString("H:mm");
                     else tvClock.Text = DateTime.Now.ToString("H mm");
                 });
             };

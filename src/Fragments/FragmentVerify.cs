@@ -85,8 +85,9 @@ namespace SpeedCam.Fragments
 				List<Location> records = AppData.CamRecords.Select (r => r.GetPosition ()).ToList ();
 				List<Location> records0 = CamRecords0.Select (r => r.GetPosition ()).ToList ();
 				Timer timer = new Timer (1000);
-				timer.Elapsed += (s, e) => {
-					// System.Timers.Timer raises Elapsed on a thread-pool thread. Each tick
+				timer.Elapsed += (s, e) => { lock (CamRecentDist0) {
+					// System.Timers.Timer raises Elapsed on a thread-pool thread, so ticks that
+					// overlap, and RefreshMapMark on the UI thread, take the list's lock. Each tick
 					// extends CamRecentDist0 by up to 50 entries and saves the list, so an
 					// interrupted run resumes from the saved count. For example, 3000 dataset
 					// records take about 60 ticks, roughly one minute. The stop check runs before
@@ -109,7 +110,7 @@ namespace SpeedCam.Fragments
 						}
 					}
 					AppAssets.WriteText (fnFeedback + "Dist", JsonConvert.SerializeObject (CamRecentDist0));
-				};
+				} };
 				timer.Start ();
 			}
 			
@@ -158,7 +159,10 @@ namespace SpeedCam.Fragments
 				var records2 = CamRecords0.Where (r => CamRecord.Distance (r.GetPoint (), mPilot.Position) < 10000.0).ToList ();
 				records1.AddRange (records2);
 				records1 = records1.OrderBy (r => CamRecord.Distance (r.GetPoint (), mPilot.Position)).ToList ();
-				var cam = records1 [0];
+				var cam = records1.FirstOrDefault ();
+				// With no marker picked and no camera within 10000 there is no record to start from.
+				if (cam == null && rPicked == null)
+					return;
 				CamRecord record = (rPicked == null ? cam.Clone () : rPicked.Clone ());
 				string selected = "";
 
@@ -236,13 +240,13 @@ namespace SpeedCam.Fragments
 							return;
 					}
 					if (addr == "自行輸入") {
-						addr = await UIDisplay.InputBox (this, "測速照相 - 相機地點", "取消", "確定", addrx [0].ToString (), InputTypes.TextFlagNoSuggestions);
+						addr = await UIDisplay.InputBox (this, "測速照相 - 相機地點", "取消", "確定", addrx [0].ToString (), InputTypes.ClassText | InputTypes.TextFlagNoSuggestions);
 						if (addr == "取消")
 							return;
 					}
 					dir = await UIDisplay.DisplayActionSheet (this, "測速照相 - 拍攝方向", "自行輸入", record.direct, new string [] { "東向西", "西向東", "南向北", "北向南", "東西雙向", "南北雙向" });
 					if (dir == "自行輸入") {
-						dir = await UIDisplay.InputBox (this, "測速照相 - 拍攝方向", "取消", "確定", record.direct, InputTypes.TextFlagNoSuggestions);
+						dir = await UIDisplay.InputBox (this, "測速照相 - 拍攝方向", "取消", "確定", record.direct, InputTypes.ClassText | InputTypes.TextFlagNoSuggestions);
 						if (dir == "取消")
 							return;
 					}
@@ -311,7 +315,6 @@ namespace SpeedCam.Fragments
 						int r = idx - RecordOffset0;
 						record.CamAction = CamAction.Add;
 						record = await AppData.CamDatabase.AddCamRecord (record);
-						CamRecords0[r] = record;
 						AppData.CamRecords.Add (record);
 						await CamRecord.Save (AppData.CamRecords);
 						AppData.AppCamTracker.CamRecords = AppData.CamRecords;
@@ -331,12 +334,13 @@ namespace SpeedCam.Fragments
 						int no = 0;
 						string path = $"{"DataGovTw"}/{ fnFeedback.Split ('.')[0] }";
 						try {
-							no = await fd.Get<int> (path + "/ChangeNo");
+							no = await fd.Get<int?> (path + "/ChangeNo") ?? 0;
 						} catch {
+							return;
 						}
 						// Log the dataset index first, then bump ChangeNo, matching the order
-						// DownloadDataGovTwAsync reads them in. If the ChangeNo read fails, no
-						// stays 0 and Index/0 is written.
+						// DownloadDataGovTwAsync reads them in. A missing ChangeNo counts as 0; if
+						// the read fails, nothing is logged.
 						await fd.Put<int> (path + "/Index/" + no.ToString (), r);
 						await fd.Put<int> (path + "/ChangeNo", ++no);
 						CamRecords0[r].CamVerify = CamVerify.Verified;
@@ -362,8 +366,9 @@ namespace SpeedCam.Fragments
 						int no = 0;
 						string path = $"{"DataGovTw"}/{ fnFeedback.Split ('.') [0] }";
 						try {
-							no = await fd.Get<int> (path + "/ChangeNo");
+							no = await fd.Get<int?> (path + "/ChangeNo") ?? 0;
 						} catch {
+							return;
 						}
 						await fd.Put<int> (path + "/Index/" + no.ToString (), i);
 						await fd.Put<int> (path + "/ChangeNo", ++no);
@@ -536,6 +541,8 @@ namespace SpeedCam.Fragments
 						CamRecords0 [el].CamVerify = CamVerify.Verified;
 				}
 			} catch {
+				// The stored number stays, so the markings are read again next time.
+				no = AppData.Settings.DataGovTwChangeNo;
 			}
 			// The list is saved as JSON under the CSV's own name. From then on ContainsKey above
 			// is true, and the CSV asset is never parsed again.
@@ -599,6 +606,7 @@ namespace SpeedCam.Fragments
 				}
 			}
 			mCamRecords0.Clear ();
+			lock (CamRecentDist0)
 			for (int i = 0; i < CamRecords0.Count; i++) {
 				CamRecord r = CamRecords0 [i];
 				string sn = CamTypeName [r.CamType];

@@ -152,6 +152,7 @@ namespace SpeedCam.Utility
                 {
                     tmrFixTracker.Stop();
                     tmrFixTracker.Close();
+                    return;
                 }
                 if(AppData.Settings.EnableScreenOnAuto)
                 {
@@ -265,6 +266,7 @@ namespace SpeedCam.Utility
                     bIntTracking = false;
                     tmrIntTracker.Stop();
                     tmrIntTracker.Close();
+                    return;
                 }
                 if (AppData.Settings.EnableScreenOnAuto)
                 {
@@ -315,9 +317,8 @@ namespace SpeedCam.Utility
                 // Remaining seconds shown as m:ss, so 125 shows as 2:05.
                 AppData.FloatViewState.AlarmTimeInt = (iRemainTime > 0) ? $"{iRemainTime / 60}:{iRemainTime % 60:00}" : "0:00";
                 AppData.FloatViewState.AlarmDistanceInt = ((iRemainDist > 0) ? iRemainDist : 0) + " M";
-                // Before the zone is entered dtTracking is 0, which gives a division by zero on
-                // doubles rather than an exception.
-                AppData.FloatViewState.AverageSpeed = ((int)(dmTracking / dtTracking * 3.6)).ToString();
+                // Before the zone is entered dtTracking is 0, and the average shows 0.
+                AppData.FloatViewState.AverageSpeed = (dtTracking > 0 ? (int)(dmTracking / dtTracking * 3.6) : 0).ToString();
                 AppData.FloatViewState.CurrentSpeed = ((int)(_IntTracker.CarPosition.Speed * 3.6)).ToString();
 
                 // Inside the last 150 m of the zone the urgency sound repeats whenever it is not

@@ -314,7 +314,8 @@ namespace SpeedCam.Utility
         }
 
         /// <summary>
-        /// The record comes back without its key, so the path key is copied onto it.
+        /// The record comes back without its key, so the path key is copied onto it. A key with no
+        /// record gives null.
         /// </summary>
         public async Task<CamRecord> GetCamRecord(string key)
         {
@@ -323,7 +324,7 @@ namespace SpeedCam.Utility
               .Child(key)
               .OnceSingleAsync<CamRecord>();
 
-            record.CamKey = key;
+            if (record != null) record.CamKey = key;
 
             return record;
 
@@ -453,8 +454,7 @@ namespace SpeedCam.Utility
         /// </summary>
         public async Task BackupNextRecord (List<CamRecord> records)
         {
-            int recordNo = 0;
-            try { recordNo = await firebaseClient.Child("SpeedCam/CamRecords/CamUpdateNo").OnceSingleAsync<int>(); } catch { }
+            int recordNo = await firebaseClient.Child("SpeedCam/CamRecords/CamUpdateNo").OnceSingleAsync<int?>() ?? 0;
 
             if (recordNo >= records.Count) return;
 
@@ -496,11 +496,12 @@ namespace SpeedCam.Utility
         
         /// <summary>
         /// The read and the write are separate, not one transaction. Increments made at the same
-        /// time can be lost.
+        /// time can be lost. Only a missing counter counts as 0 here: a failed read throws, so the
+        /// counter is not written back from 0. The same holds for the other counters below.
         /// </summary>
         public async Task<int> AddCamRecordNo(int n)
         {
-            int updateNo = await GetCamRecordNo();
+            int updateNo = await firebaseClient.Child("SpeedCam/CamRecords/CamRecordNo").OnceSingleAsync<int?>() ?? 0;
             updateNo += n;
 
             await firebaseClient
@@ -527,7 +528,7 @@ namespace SpeedCam.Utility
         
         public async Task<int> AddCamFeedbackNo(int n)
         {
-            int feedbackNo = await GetCamFeedbackNo();
+            int feedbackNo = await firebaseClient.Child("SpeedCam/CamFeedbacks/CamFeedbackNo").OnceSingleAsync<int?>() ?? 0;
             feedbackNo += n;
 
             await firebaseClient
@@ -555,7 +556,7 @@ namespace SpeedCam.Utility
 
         public async Task<int> AddCamRecordChangeNo(int n)
         {
-            int changeNo = await GetCamRecordChangeNo();
+            int changeNo = await firebaseClient.Child("SpeedCam/CamRecordChanges/CamRecordChangeNo").OnceSingleAsync<int?>() ?? 0;
             changeNo += n;
 
             await firebaseClient

@@ -20,7 +20,7 @@ namespace SpeedCam.Utility
             }
             set
             {
-                if(_CamRecords != null)
+                if(_CamRecords != null && _CamRecords != value)
                 {
                     _CamRecords.Clear();
                 }
@@ -41,6 +41,7 @@ namespace SpeedCam.Utility
                 // SearchCandidate would otherwise point at records of the replaced table.
                 _bTracking = false;      // 跟踪状态
                 _TrackingIndex = -1;    // 当前跟踪的测速点索引
+                _SkippedIndex = -1;
             }
         }
         Android.Locations.Location _CarPosition = null; // 实际接到的赛车位置
@@ -69,6 +70,7 @@ namespace SpeedCam.Utility
 
 
         int _TrackingIndex = -1;    // 当前跟踪的测速点索引
+        int _SkippedIndex = -1;     // 手动跳过的测速点索引，离开候选点集之前不再选择
         int SearchIndex = -1;   // 测速点旋转搜索索引
         List<int> SearchCandidate = new List<int>(); // 候选测速点的索引集，是搜索过程中分批次筛选出来的最接近搜索点的集合
         DateTime SearchLastTime = DateTime.Now.AddSeconds(-100); // 上次旋转搜索的开始时间
@@ -206,12 +208,13 @@ namespace SpeedCam.Utility
                             OnCamTracking(cam, _CarPosition);
                         }
                         // A manual skip from StopCurrentTracking only takes effect on the next
-                        // accepted fix while the camera is still in angle. The search below may
-                        // then pick the same camera again right away.
+                        // accepted fix while the camera is still in angle. The search then passes
+                        // over the skipped camera until it leaves the candidates, 5 km away.
                         if (_bStopCurrentTracking == true)
                         {
                             _dtStartTrack = DateTime.Now;
                             _bStopCurrentTracking = false;
+                            _SkippedIndex = _TrackingIndex;
                             _TrackingIndex = -1;
                             
                             if (OnCamLeave != null)
@@ -252,11 +255,11 @@ namespace SpeedCam.Utility
         {
             get
             {
-                // Below 5 km/h no extrapolation is done and the last prediction is returned.
-                // posExtra is null until a faster fix has been read once, so reading this first at
-                // low speed throws.
+                // Below 5 km/h no extrapolation is done and the last prediction is returned; before
+                // the first prediction that is the latest fix.
                 if(posCurrent.Speed * 3.6 < 5)
                 {
+                    posExtra = posExtra ?? new Android.Locations.Location(posCurrent);
                     posExtra.Speed = posCurrent.Speed;
                     return posExtra;
                 }
@@ -355,7 +358,6 @@ namespace SpeedCam.Utility
             posBase.Latitude = posBase.Latitude * beta + posNew.Latitude * alpha;
             posBase.Accuracy = posBase.Accuracy * beta + posNew.Accuracy * alpha;
             posBase.Speed = posBase.Speed * beta + posNew.Speed * alpha;
-            posBase.Accuracy = posBase.Accuracy * beta + posNew.Accuracy * alpha;
             posBase.Bearing = posBase.Bearing * beta + posNew.Bearing * alpha;
             posBase.Time = posNew.Time;
             // Only a positive altitude is blended in, and the first one is adopted directly, so a
@@ -445,6 +447,10 @@ namespace SpeedCam.Utility
                 Android.Locations.Location pos = r.GetPosition();
                 if(posCurrent.DistanceTo(pos) > 5000 || r.CamType != TrackCamType)
                 {
+                    if (SearchCandidate[i] == _SkippedIndex)
+                    {
+                        _SkippedIndex = -1;
+                    }
                     SearchCandidate.RemoveAt(i);
                 }
             }
@@ -487,6 +493,10 @@ namespace SpeedCam.Utility
             for (int i = 0; i < SearchCandidate.Count; i++)
             {
                 var r = _CamRecords[SearchCandidate[i]];
+                if (SearchCandidate[i] == _SkippedIndex)
+                {
+                    continue;
+                }
                 if(r.CamAction == CamAction.Add)
                 {
                     continue;
@@ -525,8 +535,6 @@ namespace SpeedCam.Utility
                 // 计算平面角度
                 double dAngleCarTarget = DirectionAngle(dirCam, dirCar);
                 double dAngleCarCam = DirectionAngle(dirCam2, dirCar);
-                this.AngleCarTarget = dAngleCarTarget;
-                this.AngleCarCam = dAngleCarCam;
                 if (dAngleCarTarget > dCarTarget)
                 {
                     continue;   // 角度差超出范围，表示行驶方向与测速点方向夹角过大，排除
@@ -541,6 +549,8 @@ namespace SpeedCam.Utility
                 {
                     RADIO_MAX = dDistanceCar; // 本次最近距离
                     nFindIndex = SearchCandidate[i];    // 测速点最近索引
+                    this.AngleCarTarget = dAngleCarTarget;
+                    this.AngleCarCam = dAngleCarCam;
                 }
             }
             return nFindIndex;

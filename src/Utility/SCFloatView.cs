@@ -223,6 +223,9 @@ namespace SpeedCam.Utility
                 if (state.IsFloat == true && _floatingView.IsShown == false)
                 {
                     _windowManager?.AddView(_floatingView, _layoutParams);
+                    // The window holds the inflated view, not this one, so this view's attach
+                    // hook is run here.
+                    OnAttachedToWindow();
                 }
                 if (state.IsFloat == false && _floatingView.IsShown == true)
                 {

@@ -56,10 +56,10 @@ namespace SpeedCam.Utility
         }
 
         /// <summary>
-        /// Defaults to turning off keyboard suggestions; pass another InputTypes value for numeric
+        /// Defaults to text with keyboard suggestions off; pass another InputTypes value for numeric
         /// or password entry.
         /// </summary>
-        public static async Task<string> InputBox(Context context, string title, string cancel, string ok, string text, InputTypes inputType = InputTypes.TextFlagNoSuggestions)
+        public static async Task<string> InputBox(Context context, string title, string cancel, string ok, string text, InputTypes inputType = InputTypes.ClassText | InputTypes.TextFlagNoSuggestions)
         {
             TaskCompletionSource<string> source = new TaskCompletionSource<string>();
             string selected = null;

@@ -100,6 +100,7 @@ namespace Android.Hardware
             Listeners.Add(listener);
             return true;
         }
+        public void UnregisterListener(ISensorEventListener listener) => Listeners.Remove(listener);
     }
 }
 
