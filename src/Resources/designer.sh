@@ -1,5 +1,6 @@
 #!/bin/bash
-# Regenerates src/Resource.3.Designer.cs from src/Resources/{layout,drawable,values} with aapt.
+# Regenerates src/Resource.Layout.Designer.cs (the Drawable, Id, Layout and String ids) from
+# src/Resources/{layout,drawable,values} with aapt.
 # Run from the repo root: bash src/Resources/designer.sh
 set -euo pipefail
 T=$(mktemp -d); trap 'rm -rf "$T"' EXIT
@@ -15,7 +16,7 @@ done
 echo '<resources><public type="string" name="app_name" id="0x7f050000"/></resources>' > "$T/res/values/public.xml"
 aapt package -f -m -M src/Properties/AndroidManifest.xml -S "$T/res" \
   -I /usr/share/android-framework-res/framework-res.apk -J "$T/gen"
-python3 - "$(find "$T/gen" -name R.java)" "$T/names" > src/Resource.3.Designer.cs <<'EOF'
+python3 - "$(find "$T/gen" -name R.java)" "$T/names" > src/Resource.Layout.Designer.cs <<'EOF'
 import re, sys
 orig = {n.lower(): n for n in open(sys.argv[2]).read().split()}
 classes = {}
