@@ -292,7 +292,7 @@ namespace SpeedCam
             }
 
             //先檢查該應用有木有用系統級別的警告窗口如果沒有，請求此權限
-            if (CheckSelfPermission(Manifest.Permission.SystemAlertWindow) != (int)Android.Content.PM.Permission.Granted)
+            if (CheckSelfPermission(Manifest.Permission.SystemAlertWindow) != Android.Content.PM.Permission.Granted)
             {
                 // The result of request code 9 arrives in OnRequestPermissionsResult, which checks
                 // the location permissions again.
@@ -430,7 +430,7 @@ namespace SpeedCam
             intent.SetAction("android.intent.action.VIEW");
 
             // From API 26 the service must be started as a foreground service.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 this.StartForegroundService(intent);
             }
@@ -520,7 +520,7 @@ namespace SpeedCam
                 launchIntent.SetAction(Intent.ActionView);
                 // From API 31 a PendingIntent must state its mutability. Earlier versions pass no
                 // flag.
-                PendingIntentFlags flags = (int)global::Android.OS.Build.VERSION.SdkInt >= 31 ? PendingIntentFlags.Mutable : 0;
+                PendingIntentFlags flags = global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Mutable : 0;
                 PendingIntent pendingIntent = PendingIntent.GetActivity(global::Android.App.Application.Context, 0, launchIntent, flags);
                 pendingIntent.Send();
             }

@@ -23,7 +23,7 @@ namespace SpeedCam
             launchIntent.SetFlags(ActivityFlags.SingleTop);
             launchIntent.SetAction(Intent.ActionView);
             // From API 31 a PendingIntent must state its mutability.
-            PendingIntentFlags flags = (int)global::Android.OS.Build.VERSION.SdkInt >= 31 ? PendingIntentFlags.Mutable : 0;
+            PendingIntentFlags flags = global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.S ? PendingIntentFlags.Mutable : 0;
             PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, launchIntent, flags);
             pendingIntent.Send();
             this.Finish();

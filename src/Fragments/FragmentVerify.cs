@@ -118,7 +118,7 @@ namespace SpeedCam.Fragments
 			mapFragment.GetMapAsync (this);
 
 			Android.Gms.Maps.SupportStreetViewPanoramaFragment mapFragment0 = (Android.Gms.Maps.SupportStreetViewPanoramaFragment)SupportFragmentManager.FindFragmentById (Resource.Id.SupportStreetViewPanoramaFragment);
-			mapFragment0.GetStreetViewPanoramaAsync ((Android.Gms.Maps.IOnStreetViewPanoramaReadyCallback)this);
+			mapFragment0.GetStreetViewPanoramaAsync (this);
 
 			edtQueryLocation = FindViewById<EditText> (Resource.Id.edtQueryLocation);
 			btnQueryLocation = FindViewById<Button> (Resource.Id.btnQueryLocation);
@@ -567,13 +567,13 @@ namespace SpeedCam.Fragments
 			mPilot = Map.AddMarker (new MarkerOptions ()
 				.SetIcon (BitmapFromVector (this.ApplicationContext, Resource.Drawable.ic_navigation_black_24dp, -0.25f))
 				.SetPosition (location)
-				.SetAlpha ((float)alpha / 250)
+				.SetAlpha (alpha / 250)
 				.Anchor (0.5f, 0.5f)
 				.SetRotation (rotation));
 			mStar = Map.AddMarker (new MarkerOptions ()
 				.SetIcon (BitmapFromVector (this.ApplicationContext, Resource.Drawable.ic_star_big_on_black_24dp, -0.25f))
 				.SetPosition (location)
-				.SetAlpha ((float)alpha / 250)
+				.SetAlpha (alpha / 250)
 				.Anchor (0.5f, 0.5f)
 				.SetRotation (rotation));
 			mStar.Visible = false;
@@ -594,7 +594,7 @@ namespace SpeedCam.Fragments
 					var marker = Map.AddMarker (new MarkerOptions ()
 						.SetIcon (bd)
 						.SetPosition (r.GetPoint ())
-						.SetAlpha ((float)alpha / 250)
+						.SetAlpha (alpha / 250)
 						.Anchor (0.5f, 1.0f)
 						.SetRotation (rotation)
 						.SetTitle (r.Address)
@@ -616,7 +616,7 @@ namespace SpeedCam.Fragments
 				var marker = Map.AddMarker (new MarkerOptions ()
 						.SetIcon (bdUnverified)
 						.SetPosition (r.GetPoint ())
-						.SetAlpha ((float)alpha / 250)
+						.SetAlpha (alpha / 250)
 						.Anchor (0.5f, 1.0f)
 						.SetRotation (rotation)
 						.SetTitle (r.Address)

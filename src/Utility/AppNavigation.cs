@@ -37,7 +37,7 @@ namespace SpeedCam.Utility
                     return;
                 }
 
-                ((FragmentActivity)ActiveActivity).SupportFragmentManager
+                ActiveActivity.SupportFragmentManager
                                                   .BeginTransaction()
                                                   .Replace(ViewId, ActiveFragment).Commit();
                 OnNavigate?.Invoke(fragment);
@@ -58,7 +58,7 @@ namespace SpeedCam.Utility
                     return;
                 }
 
-                ((FragmentActivity)activity).SupportFragmentManager
+                activity.SupportFragmentManager
                                                   .BeginTransaction()
                                                   .Replace(viewId, ActiveFragment).Commit();
 

@@ -273,8 +273,8 @@ namespace SpeedCam.Utility
                 // Straight-line extrapolation in degrees: the last per-second change is carried
                 // forward by the time since the latest fix. With 0.0001° per second and 2 s, the
                 // latitude moves by 0.0002°.
-                var latDelta = (posCurrent.Latitude - posLast.Latitude)/(double)calcSeconds * (double)tarSeconds;
-                var lonDelta = (posCurrent.Longitude - posLast.Longitude) / (double)calcSeconds * (double)tarSeconds;
+                var latDelta = (posCurrent.Latitude - posLast.Latitude)/calcSeconds * tarSeconds;
+                var lonDelta = (posCurrent.Longitude - posLast.Longitude) / calcSeconds * tarSeconds;
                 var latTarget = latDelta + posCurrent.Latitude;
                 var lonTarget = lonDelta + posCurrent.Longitude;
                 posExtra = new Android.Locations.Location(posCurrent);
@@ -459,7 +459,7 @@ namespace SpeedCam.Utility
             // The batch grows with the time since the last search, so long gaps between fixes
             // still cover the table at the same rate. The +1 makes sure each call advances by at
             // least one record.
-            int nSearchNumber = (int)(dt.TotalSeconds * _CamRecords.Count/ (double)SearchCamNumberPerRound) + 1;
+            int nSearchNumber = (int)(dt.TotalSeconds * _CamRecords.Count/ SearchCamNumberPerRound) + 1;
             nSearchNumber = Math.Min(nSearchNumber, _CamRecords.Count); // 最多搜索整表
             SearchLastTime = DateTime.Now;  // 更新搜索时间
             for (int i = 0; i < nSearchNumber; i++)

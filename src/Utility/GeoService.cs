@@ -36,7 +36,7 @@ namespace SpeedCam.Utility
             notificationManager.CreateNotificationChannel(new NotificationChannel(ChannelId, "測速照相", NotificationImportance.Low));
             Intent launchIntent = new Intent(this, typeof(MainActivityLauncher));
             // From API 31 a PendingIntent must state its mutability.
-            PendingIntentFlags flags = (int)Build.VERSION.SdkInt >= 31 ? PendingIntentFlags.Mutable : 0;
+            PendingIntentFlags flags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Mutable : 0;
             contentIntent = PendingIntent.GetActivity(this, 0, launchIntent, flags);
             StartForeground(NotificationId, BuildNotification("偵測中"));
 

@@ -117,8 +117,8 @@ namespace SpeedCam.Utility
                             intent.SetAction("android.intent.action.VIEW"); // 设置Action
                             // Android 12 要求PendingIntent明确指定可变性，否则app将会crash;
 
-                            var flags = (int)Android.OS.Build.VERSION.SdkInt >= 31 ? Android.App.PendingIntentFlags.Mutable : 0;
-                            Android.App.PendingIntent pendingIntent = Android.App.PendingIntent.GetActivity(Context, 0, intent, (Android.App.PendingIntentFlags)flags);
+                            var flags = Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.S ? Android.App.PendingIntentFlags.Mutable : 0;
+                            Android.App.PendingIntent pendingIntent = Android.App.PendingIntent.GetActivity(Context, 0, intent, flags);
                             pendingIntent.Send();
                             if (_floatingView.IsShown == true)
                             {
@@ -142,7 +142,7 @@ namespace SpeedCam.Utility
             {
                 return;
             }
-            ((Android.App.Activity)MainActivity.Current).Window.AddFlags(WindowManagerFlags.DismissKeyguard | WindowManagerFlags.ShowWhenLocked);
+            MainActivity.Current.Window.AddFlags(WindowManagerFlags.DismissKeyguard | WindowManagerFlags.ShowWhenLocked);
         }
         private void UpdateViewPosition()
         {
@@ -161,7 +161,7 @@ namespace SpeedCam.Utility
         }
         public void UpdateState(SCFloatViewState state)
         {
-            ((Android.App.Activity)MainActivity.Current).RunOnUiThread(() =>
+            MainActivity.Current.RunOnUiThread(() =>
             {
                 if (_floatingView == null)
                 {
@@ -212,7 +212,7 @@ namespace SpeedCam.Utility
         }
         public void UpdateVisible(SCFloatViewState state)
         {
-            ((Android.App.Activity)MainActivity.Current).RunOnUiThread(() =>
+            MainActivity.Current.RunOnUiThread(() =>
             {
                 if (_floatingView == null)
                 {
