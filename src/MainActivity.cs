@@ -84,7 +84,7 @@ namespace SpeedCam
 
         #endregion
 
-        #region Sel linear Posate in Angle
+        #region UI
         
         private LinearLayout llAppBackground;
 
@@ -470,20 +470,20 @@ namespace SpeedCam
 
     public class SpeedAdListner : AdListener
     {
-        public MainActivity _Listner;
-        public SpeedAdListner(MainActivity frg)
+        public MainActivity _Activity;
+        public SpeedAdListner(MainActivity activity)
         {
-            _Listner = frg;
+            _Activity = activity;
         }
 
         public override void OnAdLoaded()
         {
             base.OnAdLoaded();
 
-            if (_Listner == null)
+            if (_Activity == null)
                 return;
 
-            _Listner.IsAdLoaded = true;
+            _Activity.IsAdLoaded = true;
         }
 
         public override void OnAdClicked()

@@ -62,7 +62,7 @@ namespace SpeedCam.Fragments {
                     TaskCompletionSource<bool> tcsUpdate = new TaskCompletionSource<bool>();
                     var no = await AppData.CamDatabase.GetCamRecordNo(); // Server資料量
                     AlertDialog.Builder alert = new AlertDialog.Builder(Context);
-                    bool bCancled = false;
+                    bool bCanceled = false;
                     // Number of pending change records. For example, 120 on the server and 100
                     // stored locally gives 20.
                     var dNo = no - AppData.Settings.RecordNo;
@@ -75,22 +75,22 @@ namespace SpeedCam.Fragments {
                     dlgUpdate.Max = dNo;
                     dlgUpdate.Indeterminate = false;
                     // Back cannot close the dialog. Only the cancel button stops the download, by
-                    // setting bCancled.
+                    // setting bCanceled.
                     dlgUpdate.SetCancelable(false);
-                    dlgUpdate.SetButton("取消", (n, p) => { bCancled = true; });
+                    dlgUpdate.SetButton("取消", (n, p) => { bCanceled = true; });
                     dlgUpdate.Show();
                     var rChange = new System.Collections.Generic.List<CamRecord>();
                     // Records are fetched one at a time from the first unfetched index. Cancel is
                     // checked before each fetch, so records already fetched are kept and saved.
-                    for (int i = AppData.Settings.RecordNo; i < no && !bCancled; ++i) {
+                    for (int i = AppData.Settings.RecordNo; i < no && !bCanceled; ++i) {
                         rChange.Add(await AppData.CamDatabase.GetCamRecordChange(i));
                         dlgUpdate.IncrementProgressBy(1);
                     }
                     // Completed before the await below, so that await returns at once: true if the
                     // loop finished, false if cancelled.
-                    tcsUpdate.SetResult(!bCancled);
+                    tcsUpdate.SetResult(!bCanceled);
                     // On cancel the dialog's own button has already closed it.
-                    if (!bCancled)
+                    if (!bCanceled)
                         dlgUpdate.Dismiss();
                     var ret = await tcsUpdate.Task;
                     // 數據更新後存檔
@@ -145,9 +145,9 @@ namespace SpeedCam.Fragments {
             swClock = thisView.FindViewById<Switch>(Resource.Id.sw_clock);
             spnAppTimeout = thisView.FindViewById<Spinner>(Resource.Id.spn_app_timeout);
             // Position i shows AppTimeouts[i] minutes, so positions 0..5 stand for 10..60 minutes.
-            var adpterl = new ArrayAdapter<string>(Activity, Resource.Layout.spinner_item, AppTimeouts.Select(t => t + "  分鐘").ToArray());
-            adpterl.SetDropDownViewResource(Resource.Layout.spinner_item_dropdown);
-            spnAppTimeout.Adapter = adpterl;
+            var adapter = new ArrayAdapter<string>(Activity, Resource.Layout.spinner_item, AppTimeouts.Select(t => t + "  分鐘").ToArray());
+            adapter.SetDropDownViewResource(Resource.Layout.spinner_item_dropdown);
+            spnAppTimeout.Adapter = adapter;
             tvShareApp = thisView.FindViewById<TextView>(Resource.Id.tv_share_app);
             tvRateApp = thisView.FindViewById<TextView>(Resource.Id.tv_rate_app);
             tvOurApp = thisView.FindViewById<TextView>(Resource.Id.tv_our_app);

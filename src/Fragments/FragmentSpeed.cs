@@ -50,11 +50,11 @@ namespace SpeedCam.Fragments
 
         public FragmentSpeed()
         {
-            var timer0 = new Timer(500);
+            var clockTimer = new Timer(500);
             var timer_blink = false;
             // The timer starts in the constructor, before any view exists, so ticks do nothing
             // until tvClock has been found.
-            timer0.Elapsed += (s, e) =>
+            clockTimer.Elapsed += (s, e) =>
             {
                 if (tvClock == null) return;
                 // Switching between "H:mm" and "H mm" every 500 ms makes the colon blink once per
@@ -66,7 +66,7 @@ namespace SpeedCam.Fragments
                     else tvClock.Text = DateTime.Now.ToString("H mm");
                 });
             };
-            timer0.Start();
+            clockTimer.Start();
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -71,8 +71,8 @@ namespace SpeedCam.Fragments
 			// resets that file.
 			await DownloadCamRecord ();
 			await DownloadDataGovTwAsync ();
-			if (AppAssets.ContainsKey (fnFeedback + "Dist")) {
-				CamRecentDist0 = JsonConvert.DeserializeObject<List<double>> (AppAssets.ReadText (fnFeedback + "Dist"));
+			if (AppAssets.ContainsKey (fnDataGovTw + "Dist")) {
+				CamRecentDist0 = JsonConvert.DeserializeObject<List<double>> (AppAssets.ReadText (fnDataGovTw + "Dist"));
 				if (CamRecentDist0 == null)
 					CamRecentDist0 = new List<double> ();
 			}
@@ -109,7 +109,7 @@ namespace SpeedCam.Fragments
 							CamRecentDist0.Add (1000);
 						}
 					}
-					AppAssets.WriteText (fnFeedback + "Dist", JsonConvert.SerializeObject (CamRecentDist0));
+					AppAssets.WriteText (fnDataGovTw + "Dist", JsonConvert.SerializeObject (CamRecentDist0));
 				} };
 				timer.Start ();
 			}
@@ -117,19 +117,19 @@ namespace SpeedCam.Fragments
 			SupportMapFragment mapFragment = (SupportMapFragment)SupportFragmentManager.FindFragmentById (Resource.Id.SupportMapFragment);
 			mapFragment.GetMapAsync (this);
 
-			Android.Gms.Maps.SupportStreetViewPanoramaFragment mapFragment0 = (Android.Gms.Maps.SupportStreetViewPanoramaFragment)SupportFragmentManager.FindFragmentById (Resource.Id.SupportStreetViewPanoramaFragment);
-			mapFragment0.GetStreetViewPanoramaAsync (this);
+			Android.Gms.Maps.SupportStreetViewPanoramaFragment streetViewFragment = (Android.Gms.Maps.SupportStreetViewPanoramaFragment)SupportFragmentManager.FindFragmentById (Resource.Id.SupportStreetViewPanoramaFragment);
+			streetViewFragment.GetStreetViewPanoramaAsync (this);
 
 			edtQueryLocation = FindViewById<EditText> (Resource.Id.edtQueryLocation);
 			btnQueryLocation = FindViewById<Button> (Resource.Id.btnQueryLocation);
 			btnQueryLocation.Click += (s, e) => {
 				var geocoder = new Geocoder (this);
-				var addxx = geocoder.GetFromLocationName (edtQueryLocation.Text, 1);
-				if (addxx == null || addxx.Count == 0) {
+				var addresses = geocoder.GetFromLocationName (edtQueryLocation.Text, 1);
+				if (addresses == null || addresses.Count == 0) {
 					Toast.MakeText (this, "問不到", ToastLength.Long).Show ();
 					return;
 				}
-				LatLng track = new LatLng (addxx [0].Latitude, addxx [0].Longitude);
+				LatLng track = new LatLng (addresses [0].Latitude, addresses [0].Longitude);
 				var builder = CameraPosition.InvokeBuilder ();
 				builder.Target (track);
 				builder.Zoom (Map.CameraPosition.Zoom);
@@ -227,20 +227,20 @@ namespace SpeedCam.Fragments
 						}
 						record.CamAlarmInterval = interval;
 					}
-					var addrx = records1.Select (r => r.Address).Take (50).ToList ();
+					var addrs = records1.Select (r => r.Address).Take (50).ToList ();
 					if (record != null)
-						addrx.Insert (0, record.Address);
-					addr = await UIDisplay.DisplayActionSheet (this, "測速照相 - 相機地點", "Google 地址", "自行輸入", addrx.ToArray ());
+						addrs.Insert (0, record.Address);
+					addr = await UIDisplay.DisplayActionSheet (this, "測速照相 - 相機地點", "Google 地址", "自行輸入", addrs.ToArray ());
 					if (addr == "Google 地址") {
 						var geocoder = new Geocoder (this);
-						var addxx = geocoder.GetFromLocation (mPilot.Position.Latitude, mPilot.Position.Longitude, 20);
-						addrx = addxx.Select (a => a.GetAddressLine (0)).ToList ();
-						addr = await UIDisplay.DisplayActionSheet (this, "測速照相 - 相機地點 - Google 地址", "取消", "自行輸入", addrx.ToArray ());
+						var addresses = geocoder.GetFromLocation (mPilot.Position.Latitude, mPilot.Position.Longitude, 20);
+						addrs = addresses.Select (a => a.GetAddressLine (0)).ToList ();
+						addr = await UIDisplay.DisplayActionSheet (this, "測速照相 - 相機地點 - Google 地址", "取消", "自行輸入", addrs.ToArray ());
 						if (addr == "取消")
 							return;
 					}
 					if (addr == "自行輸入") {
-						addr = await UIDisplay.InputBox (this, "測速照相 - 相機地點", "取消", "確定", addrx [0].ToString (), InputTypes.ClassText | InputTypes.TextFlagNoSuggestions);
+						addr = await UIDisplay.InputBox (this, "測速照相 - 相機地點", "取消", "確定", addrs [0].ToString (), InputTypes.ClassText | InputTypes.TextFlagNoSuggestions);
 						if (addr == "取消")
 							return;
 					}
@@ -332,7 +332,7 @@ namespace SpeedCam.Fragments
 						mCamRecords.Add (markerX);
 						FireDatabase fd = new FireDatabase (null);
 						int no = 0;
-						string path = $"{"DataGovTw"}/{ fnFeedback.Split ('.')[0] }";
+						string path = $"{"DataGovTw"}/{ fnDataGovTw.Split ('.')[0] }";
 						try {
 							no = await fd.Get<int?> (path + "/ChangeNo") ?? 0;
 						} catch {
@@ -345,7 +345,7 @@ namespace SpeedCam.Fragments
 						await fd.Put<int> (path + "/ChangeNo", ++no);
 						CamRecords0[r].CamVerify = CamVerify.Verified;
 						CamRecords0[r].CamAction = CamAction.Delete;
-						AppAssets.WriteText (fnFeedback, JsonConvert.SerializeObject (CamRecords0));
+						AppAssets.WriteText (fnDataGovTw, JsonConvert.SerializeObject (CamRecords0));
 						mPicked.Visible = false;
 					}
 				}
@@ -364,7 +364,7 @@ namespace SpeedCam.Fragments
 						int i = idx - RecordOffset0;
 						FireDatabase fd = new FireDatabase (null);
 						int no = 0;
-						string path = $"{"DataGovTw"}/{ fnFeedback.Split ('.') [0] }";
+						string path = $"{"DataGovTw"}/{ fnDataGovTw.Split ('.') [0] }";
 						try {
 							no = await fd.Get<int?> (path + "/ChangeNo") ?? 0;
 						} catch {
@@ -374,7 +374,7 @@ namespace SpeedCam.Fragments
 						await fd.Put<int> (path + "/ChangeNo", ++no);
 						CamRecords0[i].CamVerify = CamVerify.Verified;
 						CamRecords0[i].CamAction = CamAction.Delete;
-						AppAssets.WriteText (fnFeedback, JsonConvert.SerializeObject (CamRecords0));
+						AppAssets.WriteText (fnDataGovTw, JsonConvert.SerializeObject (CamRecords0));
 						mPicked.Visible = false;
 					}
 				}
@@ -470,13 +470,13 @@ namespace SpeedCam.Fragments
 			AppData.AppCamTracker.CamRecords = AppData.CamRecords;
 		}
 
-		string fnFeedback = "NPA_TD1_20230220.csv";
+		string fnDataGovTw = "NPA_TD1_20230220.csv";
 		List<CamRecord> CamRecords0 = new List<CamRecord> ();
 		List<double> CamRecentDist0 = new List<double> ();
 		async Task DownloadDataGovTwAsync ()
 		{
-			if (AppAssets.ContainsKey (fnFeedback)) {
-				CamRecords0 = JsonConvert.DeserializeObject<List<CamRecord>> (AppAssets.ReadText (fnFeedback));
+			if (AppAssets.ContainsKey (fnDataGovTw)) {
+				CamRecords0 = JsonConvert.DeserializeObject<List<CamRecord>> (AppAssets.ReadText (fnDataGovTw));
 				for (int i = 0; i < CamRecords0.Count; i++) {
 					// Cached records without a type are classified by the same rules as the CSV
 					// import.
@@ -492,7 +492,7 @@ namespace SpeedCam.Fragments
 			else {
 				// The first two lines are headers. Columns used: 2 address, 5 longitude, 6
 				// latitude, 7 direction, 8 limit.
-				using (StreamReader sr = new StreamReader (Assets.Open (fnFeedback))) {
+				using (StreamReader sr = new StreamReader (Assets.Open (fnDataGovTw))) {
 					sr.ReadLine ();
 					sr.ReadLine ();
 					while (!sr.EndOfStream) {
@@ -519,11 +519,11 @@ namespace SpeedCam.Fragments
 				// After a fresh CSV import CamRecentDist0 is still empty, because OnCreate loads
 				// it only after this method returns. This write therefore clears any cached
 				// distances, and they are recomputed against the new import.
-				AppAssets.WriteText (fnFeedback + "Dist", JsonConvert.SerializeObject (CamRecentDist0));
+				AppAssets.WriteText (fnDataGovTw + "Dist", JsonConvert.SerializeObject (CamRecentDist0));
 			}
 			FireDatabase fd = new FireDatabase (null);
 			int no = 0;
-			string path = $"{"DataGovTw"}/{ fnFeedback.Split ('.') [0] }";
+			string path = $"{"DataGovTw"}/{ fnDataGovTw.Split ('.') [0] }";
 			try {
 				no = await fd.Get<int> (path + "/ChangeNo");
 			} catch {
@@ -546,7 +546,7 @@ namespace SpeedCam.Fragments
 			}
 			// The list is saved as JSON under the CSV's own name. From then on ContainsKey above
 			// is true, and the CSV asset is never parsed again.
-			AppAssets.WriteText (fnFeedback, JsonConvert.SerializeObject (CamRecords0));
+			AppAssets.WriteText (fnDataGovTw, JsonConvert.SerializeObject (CamRecords0));
 			AppData.Settings.DataGovTwChangeNo = no;
 			AppData.Settings.Save ();
 		}

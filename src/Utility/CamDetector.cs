@@ -13,7 +13,7 @@ namespace SpeedCam.Utility
         /// <summary>
         /// Index of the most recently detected camera; -1 means none.
         /// </summary>
-        int DectedIndex = -1;
+        int DetectedIndex = -1;
 
         ~CamDetector()
         {

@@ -486,7 +486,7 @@ namespace SpeedCam.Utility
             // The search radius is how far the car gets in AlarmTime at its current speed. A
             // stopped car gives 0 m and so finds nothing.
             double DISTANCE_MAX = (posCurrent.Speed) * AlarmTime; // 初次筛选，只保留在预警时间行车内的距离
-            double RADIO_MAX = DISTANCE_MAX; // 初次筛选，只保留在预警时间行车内的距离
+            double RADIUS_MAX = DISTANCE_MAX; // 初次筛选，只保留在预警时间行车内的距离
             int nFindIndex = -1;
 
             // 在候选点集中遍历，找出距离满足要求的最近的点
@@ -545,9 +545,9 @@ namespace SpeedCam.Utility
                 }
 
                 // 已经找到了历史最短距离，选择之
-                if (dDistanceCar < RADIO_MAX)
+                if (dDistanceCar < RADIUS_MAX)
                 {
-                    RADIO_MAX = dDistanceCar; // 本次最近距离
+                    RADIUS_MAX = dDistanceCar; // 本次最近距离
                     nFindIndex = SearchCandidate[i];    // 测速点最近索引
                     this.AngleCarTarget = dAngleCarTarget;
                     this.AngleCarCam = dAngleCarCam;
@@ -650,14 +650,14 @@ namespace SpeedCam.Utility
             // Turns the vector (0, 0.0001) by -heading, with heading in degrees clockwise from
             // north. 0° gives north (0, 0.0001) and 90° gives east (0.0001, 0).
             double dr = -heading * Math.PI / 180f;
-            double sinv = Math.Cos(dr);
-            double cosv = Math.Sin(dr);
+            double cosv = Math.Cos(dr);
+            double sinv = Math.Sin(dr);
             double x, y;
             x = 0;
             y = 0.0001;
             PointD pos = new PointD();
-            pos.X = (sinv * x - cosv * y);
-            pos.Y = (cosv * x + sinv * y);
+            pos.X = (cosv * x - sinv * y);
+            pos.Y = (sinv * x + cosv * y);
             return pos;
         }
         /// <summary>
