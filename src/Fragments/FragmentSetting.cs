@@ -59,7 +59,6 @@ namespace SpeedCam.Fragments {
             // nothing to update.
             btnUpdateData.Click += async (s, e) => {
                 if (tvUpdateBadge.Visibility == ViewStates.Visible) {
-                    TaskCompletionSource<bool> tcsUpdate = new TaskCompletionSource<bool>();
                     var no = await AppData.CamDatabase.GetCamRecordNo(); // Server資料量
                     AlertDialog.Builder alert = new AlertDialog.Builder(Context);
                     bool bCanceled = false;
@@ -86,13 +85,11 @@ namespace SpeedCam.Fragments {
                         rChange.Add(await AppData.CamDatabase.GetCamRecordChange(i));
                         dlgUpdate.IncrementProgressBy(1);
                     }
-                    // Completed before the await below, so that await returns at once: true if the
-                    // loop finished, false if cancelled.
-                    tcsUpdate.SetResult(!bCanceled);
                     // On cancel the dialog's own button has already closed it.
                     if (!bCanceled)
                         dlgUpdate.Dismiss();
-                    var ret = await tcsUpdate.Task;
+                    // True if the loop finished, false if cancelled.
+                    var ret = !bCanceled;
                     // 數據更新後存檔
                     AppData.CamRecords = CamRecord.UpdateList(AppData.CamRecords, rChange);
                     // When finished, both counters jump to the server count. When cancelled, they

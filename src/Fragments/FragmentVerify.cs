@@ -332,7 +332,7 @@ namespace SpeedCam.Fragments
 						mCamRecords.Add (markerX);
 						FireDatabase fd = new FireDatabase (null);
 						int no = 0;
-						string path = $"{"DataGovTw"}/{ fnDataGovTw.Split ('.')[0] }";
+						string path = $"DataGovTw/{ fnDataGovTw.Split ('.')[0] }";
 						try {
 							no = await fd.Get<int?> (path + "/ChangeNo") ?? 0;
 						} catch {
@@ -364,7 +364,7 @@ namespace SpeedCam.Fragments
 						int i = idx - RecordOffset0;
 						FireDatabase fd = new FireDatabase (null);
 						int no = 0;
-						string path = $"{"DataGovTw"}/{ fnDataGovTw.Split ('.') [0] }";
+						string path = $"DataGovTw/{ fnDataGovTw.Split ('.') [0] }";
 						try {
 							no = await fd.Get<int?> (path + "/ChangeNo") ?? 0;
 						} catch {
@@ -394,8 +394,7 @@ namespace SpeedCam.Fragments
 		async Task<bool> PositionFineTune ()
 		{
 			TaskCompletionSource<bool> taskCompletionSource = new TaskCompletionSource<bool> ();
-			GridLayout glMap = null;
-			glMap = FindViewById <GridLayout> (Resource.Id.glMap);
+			GridLayout glMap = FindViewById <GridLayout> (Resource.Id.glMap);
 			Button btnShiftE = FindViewById <Button> (Resource.Id.btnShiftE);
 			Button btnShiftW = FindViewById<Button> (Resource.Id.btnShiftW);
 			Button btnShiftS = FindViewById<Button> (Resource.Id.btnShiftS);
@@ -523,7 +522,7 @@ namespace SpeedCam.Fragments
 			}
 			FireDatabase fd = new FireDatabase (null);
 			int no = 0;
-			string path = $"{"DataGovTw"}/{ fnDataGovTw.Split ('.') [0] }";
+			string path = $"DataGovTw/{ fnDataGovTw.Split ('.') [0] }";
 			try {
 				no = await fd.Get<int> (path + "/ChangeNo");
 			} catch {

@@ -221,7 +221,7 @@ namespace SpeedCam.Utility
                 {
                     MainActivity.Current.RunOnUiThread(async () =>
                     {
-                        await Xamarin.Essentials.TextToSpeech.SpeakAsync(string.Format("已超速"));
+                        await Xamarin.Essentials.TextToSpeech.SpeakAsync("已超速");
                     });
                 }
             };
@@ -433,8 +433,7 @@ namespace SpeedCam.Utility
         {
             var assembly = typeof(MainActivity).Assembly;
 
-            var stream = assembly.GetManifestResourceStream("SpeedCam.Resources.Raw." + filename);
-            return stream;
+            return assembly.GetManifestResourceStream("SpeedCam.Resources.Raw." + filename);
         }
 
         /// <summary>

@@ -170,12 +170,8 @@ namespace SpeedCam.Utility
 
                         // Bucket keys carry the "0" prefix; Convert.ToInt32 still reads them as
                         // decimal, so "047" gives 47. Only numbers inside the range are kept.
-                        var r1 = dic.Where(d => Convert.ToInt32(d.Key) >= no && Convert.ToInt32(d.Key) < changeNo)
-                                     .Select(d => d.Value);
-
-                        var r2 = r1?.ToList();
-
-                        records.AddRange(r2);
+                        records.AddRange(dic.Where(d => Convert.ToInt32(d.Key) >= no && Convert.ToInt32(d.Key) < changeNo)
+                                     .Select(d => d.Value));
                     }
                 }
                 

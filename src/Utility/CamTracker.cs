@@ -382,8 +382,7 @@ namespace SpeedCam.Utility
         {
             Android.Locations.Location posCam = cam.GetPosition();
             var dDistance = posCar.DistanceTo(posCam);   // 计算赛车与测速点的距离
-            var r = (dDistance <= dRange);
-            return r;
+            return dDistance <= dRange;
         }
         /// <summary>
         /// 判断车辆行驶方向是否在测速点范围内
@@ -566,8 +565,6 @@ namespace SpeedCam.Utility
             Android.Locations.Location posCam = new Android.Locations.Location("A");
             posCam.Longitude = Convert.ToDouble(rec.Longitude);     // 测速点的经度
             posCam.Latitude = Convert.ToDouble(rec.Latitude);      // 测速点的纬度
-            posCam.Latitude = Convert.ToDouble(rec.Latitude);
-            posCam.Longitude = Convert.ToDouble(rec.Longitude);
             return posCam;
         }
         /// <summary>

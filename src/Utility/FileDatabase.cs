@@ -20,22 +20,19 @@ namespace SpeedCam.Utility
         }
         public async Task<string> UploadFile(string fname, System.IO.Stream stream)
         {
-            var r = await storage.Child(fname).PutAsync(stream);
-            return r;
+            return await storage.Child(fname).PutAsync(stream);
         }
         public async Task<string> AddFile(string fname, System.IO.Stream stream)
         {
             // Same upload as UploadFile. It only stores the bytes, and AddFileLink must be called
             // for the file to appear in GetFileList.
-            var res = await storage.Child(fname).PutAsync(stream);
-            return res;
+            return await storage.Child(fname).PutAsync(stream);
         }
         public async Task<FirebaseObject<string>> AddFileLink(string path, string fname)
         {
             // PostAsync stores the name under a new generated key. Posting the same name twice
             // gives two links.
-            var res = await db.Child(path).PostAsync(fname);
-            return res;
+            return await db.Child(path).PostAsync(fname);
         }
         public async Task<System.IO.Stream> GetFile(string fname)
         {
@@ -43,8 +40,7 @@ namespace SpeedCam.Utility
             // A new HttpClient is made for each download. The returned stream belongs to the
             // caller, who must dispose it.
             var client = new System.Net.Http.HttpClient();
-            var streamf = await client.GetStreamAsync(url);
-            return streamf;
+            return await client.GetStreamAsync(url);
         }
         public async Task DeleteFile(string fname)
         {

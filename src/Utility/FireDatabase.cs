@@ -35,7 +35,7 @@ namespace SpeedCam.Utility
         {
             // Stores data under a newly generated child key of path. The key is not returned to
             // the caller.
-            var res = await firebaseClient
+            await firebaseClient
                         .Child(path)
                         .PostAsync(data);
         }
@@ -52,11 +52,9 @@ namespace SpeedCam.Utility
         }
         public async Task<T> Get<T>(string path)
         {
-            var data = await firebaseClient
+            return await firebaseClient
                        .Child(path)
                        .OnceSingleAsync<T>();
-
-            return data;
         }
     }
 }
